@@ -1,0 +1,37 @@
+using System.Windows.Forms;
+using System.Drawing;
+
+namespace Symerix.WinControls.Graph
+{
+	///<summary>Provides the X and Y axis lines for any <see cref="BaseGraph"/> control.</summary>
+	public class AxisLine : IGraphElement
+	{
+		BaseGraph parentGraph;
+
+		///<summary>Initializes an instance of <see cref="AxisLine"/> for the specified <see cref="BaseGraph"/>.</summary>
+		///<param name="aParentGraph">The parent <see cref="BaseGraph"/>.</param>
+		public AxisLine(BaseGraph aParentGraph)
+		{
+			parentGraph = aParentGraph;
+		}
+
+		///<summary><see cref="AxisLine"/> drawing method.</summary>
+		public void Draw(Graphics graphics)
+		{
+			// One pen serves both axes; only its colour changes between the two lines, and it is
+			// disposed after both are drawn.
+			Pen tPen = new Pen(parentGraph.YAxisColor);
+			RectangleF tGraphArea = parentGraph.GraphArea;
+
+			// Both axes start at the graph area's bottom-left corner, with coordinates truncated
+			// to whole pixels.
+			graphics.DrawLine(tPen, (int)tGraphArea.Left, (int)tGraphArea.Bottom, (int)tGraphArea.Left, (int)tGraphArea.Top);
+
+			tPen.Color = parentGraph.XAxisColor;
+			graphics.DrawLine(tPen, (int)tGraphArea.Left, (int)tGraphArea.Bottom, (int)tGraphArea.Right, (int)tGraphArea.Bottom);
+
+			tPen.Dispose();
+		}
+
+	}
+}
