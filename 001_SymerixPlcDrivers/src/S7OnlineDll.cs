@@ -1,6 +1,5 @@
 using System;
 using System.Runtime.InteropServices;
-using Symerix.Common;
 
 namespace Symerix.PlcDrivers
 {

@@ -1,6 +1,5 @@
 using System;
 using System.Text;
-using Symerix.Common;
 
 namespace Symerix.PlcDrivers
 {
