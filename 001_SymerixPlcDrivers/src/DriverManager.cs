@@ -805,25 +805,25 @@ namespace Symerix.PlcDrivers
       if (aRawAddress < 100000)
       {
         aCalculatedAddress = aRawAddress;
-        findCmd = aReadCmd ? PlcCmds.READ_PLC_DATA_10000 : PlcCmds.WRITE_PLC_DATA_10000;
+        findCmd = aReadCmd ? PlcCmds.READ_PLC_MEM : PlcCmds.WRITE_PLC_MEM;
       }
 
       if ((aRawAddress >= 100000) && (aRawAddress < 200000))
       {
         aCalculatedAddress = aRawAddress - 100000;
-        findCmd = aReadCmd ? PlcCmds.READ_PLC_DATA_30000 : PlcCmds.WRITE_PLC_DATA_30000;
+        findCmd = aReadCmd ? PlcCmds.READ_PLC_IR : PlcCmds.WRITE_PLC_IR;
       }
 
       if ((aRawAddress >= 200000) && (aRawAddress < 300000))
       {
         aCalculatedAddress = aRawAddress - 200000;
-        findCmd = aReadCmd ? PlcCmds.READ_PLC_DATA_40000 : PlcCmds.WRITE_PLC_DATA_40000;
+        findCmd = aReadCmd ? PlcCmds.READ_PLC_FLOAT : PlcCmds.WRITE_PLC_FLOAT;
       }
 
       if ((aRawAddress >= 300000) && (aRawAddress < 900000))
       {
         aCalculatedAddress = aRawAddress - 300000;
-        findCmd = aReadCmd ? PlcCmds.READ_PLC_DATA_400000 : PlcCmds.WRITE_PLC_DATA_400000;
+        findCmd = aReadCmd ? PlcCmds.READ_PLC_STRING : PlcCmds.WRITE_PLC_STRING;
       }
       
       if (aRawAddress >= 900000)

@@ -201,7 +201,7 @@ namespace Symerix.PlcDrivers
           {
             Ret = BitConverter.ToUInt16(data.b, (int)i);
             if (data.command == PlcCmds.WRITE_PLC_STRING)
-              Ret = Tools.PlcValueHelper.SwapBytes(Ret);
+              Ret = LandaDex.PlcValueHelper.SwapBytes(Ret);
             TmpStr = Ret.ToString("X");
             TmpStr = TmpStr.PadLeft(4, '0');
             MessBuild.Append(TmpStr);

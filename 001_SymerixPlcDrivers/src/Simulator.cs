@@ -205,7 +205,7 @@ namespace Symerix.PlcDrivers
 
 		public override bool InitPlcCommunication()
 		{
-			Logger.Add(DriverManager.DriverNames[(int)DriverManager.eDriverNames.Simulator]);
+			Logger.Add(DriverManager.DriverNames[(int)DriverManager.eDriverNames.Simulate]);
 			// Goes online without requiring OpenPort.
 			IsOnline = true;
 			return IsOnline;

@@ -5,7 +5,6 @@ using System.Xml.Serialization;
 using System.Xml;
 using Symerix.Tagdatabase;
 using Symerix.PlcDrivers;
-using Siemens.Driverlib;
 
 namespace Symerix.PlcDrivers.Recipe
 {
