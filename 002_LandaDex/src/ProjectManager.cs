@@ -130,7 +130,7 @@ namespace LandaDex
             if (!string.IsNullOrEmpty(aNewProjectName))
             {
 
-                sDir = MyBaseDir + "\\" + aNewProjectName;
+                sDir = Path.Combine(MyBaseDir, aNewProjectName);
                 if (CreateDir(sDir))
                 {
 
@@ -141,7 +141,7 @@ namespace LandaDex
                     bool aRet = true;
                     for (int i = 0; i < aDirs.Count; i++)
                     {
-                        if (!CreateDir(sDir + "\\" + aDirs[i]))
+                        if (!CreateDir(Path.Combine(sDir, aDirs[i])))
                         {
                             aRet = false;
                         }
@@ -170,10 +170,10 @@ namespace LandaDex
         {
             bool bRet = false;
             string sDir;
-            sDir = MyBaseDir + "\\" + aProjectName;
+            sDir = Path.Combine(MyBaseDir, aProjectName);
             if (Directory.Exists(sDir))
             {
-                sDir += "\\" + m_InitConfigDirName;
+                sDir = Path.Combine(sDir, m_InitConfigDirName);
                 if (Directory.Exists(sDir))
                 {
                     bRet = true;
@@ -331,7 +331,7 @@ namespace LandaDex
         {
             get
             {
-                return ApplicationDir + "\\" + m_InitBaseDirName;
+                return Path.Combine(ApplicationDir, m_InitBaseDirName);
             }
         }
 
@@ -339,7 +339,7 @@ namespace LandaDex
         {
             get
             {
-                return DefaultProjectDir + "\\" + m_InitConfigDirName;
+                return Path.Combine(DefaultProjectDir, m_InitConfigDirName);
             }
         }
 
@@ -364,7 +364,7 @@ namespace LandaDex
             // path.
             get
             {
-                return Environment.GetFolderPath(m_InitSystemFolder) + "\\" + MyApplicationName;
+                return Path.Combine(Environment.GetFolderPath(m_InitSystemFolder), MyApplicationName);
             }
         }
 
@@ -372,7 +372,7 @@ namespace LandaDex
         {
             get
             {
-                return MyBaseDir + "\\" + m_MyProjectName;
+                return Path.Combine(MyBaseDir, m_MyProjectName);
             }
         }
 
@@ -380,7 +380,7 @@ namespace LandaDex
         {
             get
             {
-                return MyProjectDir + "\\" + m_InitConfigDirName;
+                return Path.Combine(MyProjectDir, m_InitConfigDirName);
             }
         }
 
