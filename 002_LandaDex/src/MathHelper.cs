@@ -16,7 +16,7 @@ namespace LandaDex
             double dPercent;
 
             //Calculate %
-            dPercent =100.0 / (aMax - aMin) * aValue;
+            dPercent =100.0 / (aMax - aMin) * (aValue - aMin);
             return dPercent;
         }
 
