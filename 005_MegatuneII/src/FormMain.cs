@@ -86,7 +86,7 @@ namespace MegatuneII
         private string [] m_Tagdatabases = new string[]{"TagsBGmegasquirt2.xml", "TagsMS2Extra.xml", "TagsVEMS.xml"};
         private string WLanSettingName = "WLan";
         private string DriverSettingsName = "DriverSettings.xml";
-        private DriverConnectMode m_ConnectMode = DriverConnectMode.OnlineMonitorMode;
+        private DriverConnectMode m_ConnectMode = DriverConnectMode.Serial;
         private bool m_Init = true;
         internal string GpsSpeedDisplay = "0";
         private bool LoggerDisplayDate = false;
@@ -118,7 +118,7 @@ namespace MegatuneII
             Project = new ProjectManager();
             Project.MyApplicationName = Assembly.GetExecutingAssembly().GetName().Name;
             Project.MyProjectName = "Default";
-            Project.SetActiveProjectType(ProjectManager.ProjectTypes.InstalledProject);
+            Project.SetActiveProjectType(ProjectManager.ProjectTypes.Default);
             uiHelper = new DesignTags.UIUpdateHelper(new DesignTags.UIUpdateHelper.GetUpdatedPlcValueDelegate(UpdatePlcControls));
             string s = VersionInfo.GetAssemblyVersion(Assembly.GetExecutingAssembly());
             Version v = new Version(s);
@@ -407,7 +407,7 @@ namespace MegatuneII
         {
             get
 		    {
-			    string [] s_Driver = PlcManager.GetAllDriverNames();
+			    string [] s_Driver = PlcManager.GetAllDriverNames().ToArray();
                 switch (ApplSetting.Controller)
                 {
                     case ControllerTypes.MegasquirtBG:
@@ -469,13 +469,13 @@ namespace MegatuneII
             Project.MyApplicationName = aApplicationName;
             Project.MyProjectName = "Default";
             
-            string s_DriverSettings = Project.ActiveConfigDir + "\\" + DriverSettingsName;
+            string s_DriverSettings = Path.Combine(Project.ActiveConfigDir, DriverSettingsName);
             LoadApplSettings();
             
             Plc = new PlcManager();
             Plc.SetDriverSettings(s_DriverSettings, SerialSettingName);
             Plc.LoadDriver(PlcDriverName);
-            Plc.Logger.LogfileName = Project.ApplicationDir + "\\Errorlog.log";
+            Plc.Logger.LogfileName = Path.Combine(Project.ApplicationDir, "Errorlog.log");
             Plc.Logger.DisplayDate = LoggerDisplayDate;
         }
 
@@ -576,7 +576,7 @@ namespace MegatuneII
         private void ConnectPLC(string aTagDbName, DriverConnectMode aMode)
         {
             bool lResult = false;
-            LineMode lLineMode = (aMode == DriverConnectMode.OnlineMonitorMode) ? LineMode.OnlineMonitor : LineMode.OnlineMonitorWrite;
+            LineMode lLineMode = (aMode == DriverConnectMode.WLan) ? LineMode.Tcp : LineMode.Serial;
             StatusSimpleText.StatusText = "Connecting...";
             StatusSimpleText.ShowWindow(this);
             StatusSimpleText.InstallPlcError(Plc);
@@ -692,7 +692,7 @@ namespace MegatuneII
                         
                         StatusSimpleText.StatusText = "Connecting ...";
                         
-                        if ((aMode == LineMode.OnlineMonitor) || (aMode == LineMode.OnlineMonitorWrite))
+                        if ((aMode == LineMode.Serial) || (aMode == LineMode.Tcp))
                             lPortRet = internalConnectPlc(PlcDriverName, aPlc, aMode);
                         else
                             MessageBox.Show("No valid connection!, close application, and check communication settings.", "Info", MessageBoxButtons.OK, MessageBoxIcon.Warning, MessageBoxDefaultButton.Button1);
@@ -734,7 +734,7 @@ namespace MegatuneII
         private bool OpenTagdatabase(PlcManager aPlc, string aFileName)
         {
             bool lResult = false;
-            string lPath = Project.ActiveConfigDir + "\\" + aFileName;
+            string lPath = Path.Combine(Project.ActiveConfigDir, aFileName);
 
             lResult = aPlc.LoadTagDatabase(lPath);
 
@@ -1434,7 +1434,7 @@ namespace MegatuneII
             if (Directory.Exists(ApplSetting.LoggingDir))
             {
                 string dateString = MsLogger.CreateDateTime();
-                LogFilename = ApplSetting.LoggingDir + "\\" + dateString + ".msl";
+                LogFilename = Path.Combine(ApplSetting.LoggingDir, dateString + ".msl");
                 try
                 {
                     FileLogger = new StreamWriter(LogFilename);

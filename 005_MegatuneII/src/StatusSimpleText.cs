@@ -2,7 +2,7 @@ using System.Drawing;
 using System.Threading;
 using System.Windows.Forms;
 using Symerix.PlcDrivers;
-using LandaDex.MessageLogger;
+using static LandaDex.MessageLogger;
 using System;
 using System.Reflection;
 

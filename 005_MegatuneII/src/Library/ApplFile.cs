@@ -86,13 +86,12 @@ namespace MegatuneII.Library
     public static String DefaultWebID = "MyWebIdString";
 
     /// <summary>
-    /// Looks in ActiveConfigDir joined with a backslash; ReadSettings builds the same path.
+    /// Looks in ActiveConfigDir joined with Path.Combine; ReadSettings builds the same path.
     /// </summary>
     private static bool CheckFileExist( String aFile )
     {
       String vFilename = Program.formMain.Project.ActiveConfigDir;
-      vFilename += @"\";
-      vFilename += aFile;
+      vFilename = Path.Combine( vFilename, aFile );
       FileInfo fi = new FileInfo( vFilename );
 
       if ( fi.Exists == true )
@@ -110,8 +109,7 @@ namespace MegatuneII.Library
     {
       bool bRet = true;
 
-      String vFilename = Program.formMain.Project.ActiveConfigDir + @"\";
-      vFilename += ApplicationSettingsName;
+      String vFilename = Path.Combine( Program.formMain.Project.ActiveConfigDir, ApplicationSettingsName );
 
       FileStream fs;
 
@@ -143,8 +141,7 @@ namespace MegatuneII.Library
       {
         bool bRet = true;
 
-        String vFilename = Program.formMain.Project.ActiveConfigDir + @"\";
-        vFilename += ApplicationSettingsName;
+        String vFilename = Path.Combine( Program.formMain.Project.ActiveConfigDir, ApplicationSettingsName );
 
         FileStream fs;
 

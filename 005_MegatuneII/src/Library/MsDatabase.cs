@@ -1,6 +1,5 @@
 using System.Timers;
 using System.Windows.Forms;
-using Mi.TagDatabase;
 using Symerix.PlcControls;
 using LandaDex;
 
