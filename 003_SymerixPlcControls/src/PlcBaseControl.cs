@@ -6,7 +6,7 @@ namespace Symerix.PlcControls
     using System.Windows.Forms;
     using Symerix.PlcDrivers;
     using Symerix.PlcControls.Common;
-    using Symerix.PlcControls.Common.DesignTags;
+    using static Symerix.PlcControls.Common.DesignTags;
     using Symerix.Tagdatabase;
 
     [DesignTimeVisible( false )]

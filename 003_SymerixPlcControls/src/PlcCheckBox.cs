@@ -8,8 +8,8 @@ using Symerix.PlcDrivers;
 using Symerix.Tagdatabase ;
 using Symerix.PlcControls.Common;
 using Symerix.WinControls;
-using LandaDex.Win32Kernel;
-using Symerix.PlcControls.Common.DesignTags;
+using static LandaDex.Win32Kernel;
+using static Symerix.PlcControls.Common.DesignTags;
 
 namespace Symerix.PlcControls
 {
@@ -199,7 +199,7 @@ namespace Symerix.PlcControls
 			// is 8), or the mark is drawn outside the box.
 			checkFrame.Offset(4,base.ClientRectangle.Height/2-8) ;
 
-			EasyGradientFill.Fill(e.Graphics,checkFrame,Color.LightGray,Color.White,EasyGradientFill.FillDirection.DiagonalDown_Left) ;
+			EasyGradientFill.Fill(e.Graphics,checkFrame,Color.LightGray,Color.White,EasyGradientFill.FillDirection.TopToBottom) ;
 			e.Graphics.DrawRectangle(pen,checkFrame) ;
 
 			if (Checked)

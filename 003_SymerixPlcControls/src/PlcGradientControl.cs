@@ -5,14 +5,12 @@ namespace Symerix.PlcControls
     using System.Drawing;
     using System.Windows.Forms;
 
-	using LandaDex.Win32Kernel;
+	using static LandaDex.Win32Kernel;
 
 	using Symerix.WinControls;
-	using Symerix.WinControls.ControlsInfo;
-	using Symerix.WinControls.Internal;
 
 	using Symerix.PlcControls.Common;
-	using Symerix.PlcControls.Common.DesignTags;
+	using static Symerix.PlcControls.Common.DesignTags;
 	using Symerix.PlcDrivers;
 	using Symerix.Tagdatabase;
 

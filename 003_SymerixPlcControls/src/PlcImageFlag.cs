@@ -8,7 +8,7 @@ using Symerix.Tagdatabase;
 using LandaDex;
 using Symerix.WinControls;
 using Symerix.PlcControls.Common;
-using Symerix.PlcControls.Common.DesignTags;
+using static Symerix.PlcControls.Common.DesignTags;
 
 namespace Symerix.PlcControls
 {

@@ -6,7 +6,7 @@ using System.ComponentModel;
 using Symerix.Tagdatabase;
 using Symerix.WinControls;
 using Symerix.PlcControls.Common;
-using Symerix.PlcControls.Common.DesignTags;
+using static Symerix.PlcControls.Common.DesignTags;
 using LandaDex;
 
 namespace Symerix.PlcControls
@@ -22,7 +22,7 @@ namespace Symerix.PlcControls
 		double			m_WriterMaximum = Int16.MaxValue;
 		int				m_WriterMaxDecimals;
 		int				skipRefresh;
-		Tools.PlcNumberFormat NumFormat = new PlcNumberFormat();
+		PlcNumberFormat NumFormat = new PlcNumberFormat();
 		Timer TimerReadDelay = new Timer();
 	
 		public PlcLabel()
@@ -111,7 +111,7 @@ namespace Symerix.PlcControls
 			if(Enabled)
 				SetState(GradientDrawLib.GradientButtonState.Normal);
 			else
-				SetState(GradientDrawLib.GradientButtonState.Disabled);
+				SetState(GradientDrawLib.GradientButtonState.Inactive);
 
 			base.OnPaint (e);
 

@@ -7,14 +7,12 @@ using System.ComponentModel;
 using Symerix.PlcDrivers;
 
 using Symerix.WinControls;
-using Symerix.WinControls.ControlsInfo;
 
 using Symerix.PlcControls.Common;
-using Symerix.PlcControls.Common.DesignTags;
+using static Symerix.PlcControls.Common.DesignTags;
 
 using LandaDex;
 using Symerix.Tagdatabase;
-using Symerix.WinControls.Internal;
 
 namespace Symerix.PlcControls
 {
@@ -262,9 +260,9 @@ namespace Symerix.PlcControls
 					// The state is set before base.OnPaint because the buffer draws with whatever
 					// state it holds.
 					if( Checked ) 
-						this.SetState( GradientDrawLib.GradientButtonState.Down ); 
+						this.SetState( GradientDrawLib.GradientButtonState.Pushed ); 
 					else 
-						this.SetState( GradientDrawLib.GradientButtonState.Over ); 
+						this.SetState( GradientDrawLib.GradientButtonState.Normal ); 
 				}
 				else
 				{

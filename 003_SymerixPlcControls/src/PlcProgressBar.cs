@@ -96,7 +96,7 @@ namespace Symerix.PlcControls
         Color m_BackColor1Gradient = Color.DarkCyan;
         int m_GradientOffsetEnd = 2;
         byte m_TextAlpha1 = 255;
-        Win32Kernel.EasyGradientFill.FillDirection m_FillDirection = Win32Kernel.EasyGradientFill.FillDirection.ToBottom;
+        Win32Kernel.EasyGradientFill.FillDirection m_FillDirection = Win32Kernel.EasyGradientFill.FillDirection.TopToBottom;
         internal ContentAlignment m_TextAlign = ContentAlignment.TopCenter;
 
         //local stuff

@@ -599,7 +599,7 @@ namespace Symerix.WinControls.Graph
 
 			Win32Kernel.EasyGradientFill.Fill(graphics, hoverCoordinateRect,
 			                                  GraphAreaColorStart,GraphAreaColorEnd,
-			                                  Win32Kernel.EasyGradientFill.FillDirection.Horizontal );
+			                                  Win32Kernel.EasyGradientFill.FillDirection.LeftToRight );
 			
 			// draw the rectangle border
 			graphics.DrawRectangle(borderPen, hoverCoordinateRect);

@@ -2,7 +2,7 @@ using System;
 using System.ComponentModel;
 using System.Drawing;
 using System.Windows.Forms;
-using PopupComponent;
+using Symerix.WinControls.PopupComponent;
 using System.Globalization;
 
 namespace Symerix.WinControls.Input {

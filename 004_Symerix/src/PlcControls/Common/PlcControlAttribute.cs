@@ -25,6 +25,11 @@ namespace Symerix.PlcControls.Common
          /// Control Type is a value type control.
          /// </summary>
          ValueControlType,
+         WritableControl,
+         Analog,
+         UserPlc_Control,
+         ValueControl,
+         UserPlc_Display,
       }
       /// <summary>
       /// AllowMultiple is set, so one class can carry several of these attributes, each with its
