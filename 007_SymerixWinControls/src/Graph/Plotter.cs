@@ -388,7 +388,7 @@ namespace Symerix.WinControls.Graph
 			if (ActiveChannel.YAxisValues.Count > LogsVisible && m_CurrentState == PlotterState.Running )
 			{
 				plotterHScrollBar.Maximum = ActiveChannel.YAxisValues.Count;
-				plotterHScrollBar.Value = ActiveChannel.YAxisValues.Count;
+				plotterHScrollBar.Value = ActiveChannel.YAxisValues.Count - LogsVisible - 1;
 			}
 			// draw every channel
 			for ( int cNr = 0; cNr < Channels.Count; cNr++ )
@@ -669,10 +669,10 @@ namespace Symerix.WinControls.Graph
 			float graphicX = GraphArea.Left;
 			float spaceBetweenValuesX = (float)GraphArea.Width / (float)GraduationsX;
 			float labelOffsetY = 4f;
-			// Max(1, ...) keeps the step positive. With LoggingsPerGraduationX at 1 a step of 0
-			// would never end the loop. For example, with 5 the labels show the offset, offset +
-			// 4, offset + 8, and so on.
-			for (int count = this.ScrollOffset; count < ScrollOffset + LogsVisible; count += Math.Max(1, LoggingsPerGraduationX - 1) )
+			// One label per graduation, LoggingsPerGraduationX logs apart; Max(1, ...) keeps the step
+			// positive. For example, with 5 the labels show the offset, offset + 5, offset + 10, and
+			// so on.
+			for (int count = this.ScrollOffset; count < ScrollOffset + LogsVisible; count += Math.Max(1, LoggingsPerGraduationX) )
 			{
 				string xAxisGraduationText = GetFormatForTime( count );
 				SizeF stringSize = graphics.MeasureString(xAxisGraduationText, this.Font);
@@ -986,7 +986,7 @@ namespace Symerix.WinControls.Graph
 			m_CurrentState = PlotterState.Reset;
 			this.plotterHScrollBar.Hide();
 			this.plotterHScrollBar.Maximum = LogsVisible;
-			this.plotterHScrollBar.Value = this.plotterHScrollBar.Maximum;
+			this.plotterHScrollBar.Value = m_ScrollOffset = 0;
 			for (int i=0; i < Channels.Count; i++)
 			{
 				Channels[i].CursorOffset = 0;
