@@ -46,7 +46,9 @@ namespace MegatuneII.Library
             string ego, temp;
             if (vems)
             {
-                ego = lambda ? "IIF(v1>211,(v1+47.5)/16/14.7,(v1+306)/470)" : "IIF(v1>211,(v1+47.5)/16,(v1+306)/470*14.7)";
+                // MsDatabase.Ego's rich branch; its lean one (above 211) cannot be written here,
+                // since ToolUtil.Evaluate turns the commas of IIF into dots.
+                ego = lambda ? "(v1+306)/470" : "(v1+306)/470*14.7";
                 temp = celcius ? "v1-100" : "1.8*v1-148";
             }
             else
