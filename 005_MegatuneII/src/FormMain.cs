@@ -830,6 +830,8 @@ namespace MegatuneII
                     gps.Close();
             if (LogWebTimer.Enabled)
                 StopWebLogger();
+            if (LogTimer.Enabled)
+                StopLogger();
             if ((NightLight) && (!Win32Kernel.FullFramework()))
                 FormMain.Backlight.Enable(!NightLight);
             InternalFormClosing(sender, e);
@@ -1220,11 +1222,10 @@ namespace MegatuneII
                     if (Plc.ReadRecipe(weblogger.GetTags(), false, out recipe))
                     {
                         doWebRecipeRead = false;
-                        for (int i = 0; i < recipe.Count; ++i)
+                        for (int i = 0; i < weblogger.items.Count; ++i)
                         {
-                            // Values are paired with weblogger.items by index, as in the file
-                            // logger; unlike that logger, a tag that is not found is left out
-                            // rather than written as "0".
+                            // Unlike the file logger, a tag that is not found is left out rather
+                            // than written as "0".
                             TagElement element = recipe.TFindTagElement(weblogger.items[i].Tag);
                             System.Threading.Thread.Sleep(25);
                             if (element != null)
@@ -1334,9 +1335,8 @@ namespace MegatuneII
             while (LogWebTimer.Enabled)
             {
                 // When neither the controller nor GPS is connected the pending request is dropped,
-                // so data is never queued up while offline. gps is only created on a device build,
-                // so on the full framework this test relies on Plc.IsOnline short-circuiting.
-                if (Plc.IsOnline || gps.Opened)
+                // so data is never queued up while offline. gps is only created on a device build.
+                if (Plc.IsOnline || ((gps != null) && gps.Opened))
                 {
                     if (doWebRecipeRead)
                     {
@@ -1534,13 +1534,10 @@ namespace MegatuneII
 
                                 sb.Append(logtime);
                                 sb.Append(delim);
-                                for (int i = 0; i < recipe.Count; ++i)
+                                for (int i = 0; i < logger.items.Count; ++i)
                                 {
-                                    // Columns are matched to logger.items by index, which assumes
-                                    // the recipe holds the same tags in the same order as
-                                    // logger.GetTags() returned them. A tag that is not found
-                                    // writes "0" so the column count stays aligned with the
-                                    // header.
+                                    // A tag that is not found writes "0" so the column count
+                                    // stays aligned with the header.
                                     TagElement element = recipe.TFindTagElement(logger.items[i].Tag);
                                     Thread.Sleep(25);
                                     if (element != null)

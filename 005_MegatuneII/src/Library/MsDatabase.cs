@@ -88,7 +88,7 @@ namespace MegatuneII.Library
                 }
                 else
                 {
-                    ret = 1.0*v - 148.0;
+                    ret = 1.8*v - 148.0;
                     
                 }
             break;
