@@ -12,8 +12,9 @@ namespace Symerix.PlcDrivers
   public class MegaSquirt2 : DriverDef
   {
     /// <summary>
-    /// Interior-register (IR) commands always go to this table, using the raw address as the
-    /// offset.
+    /// Interior-register (IR) commands go to the runtime table, using the raw address as the
+    /// offset. MegaSquirt2 takes the table from its settings (RuntimeTableIdx); this is the table
+    /// for drivers whose settings name none.
     /// </summary>
     internal const byte RUNTIME_TABLE_IDX = 7;
     private const byte VERSION_SIGNATURE_LEN = 20;
@@ -23,7 +24,7 @@ namespace Symerix.PlcDrivers
     /// maps to table 2, offset 2345.
     /// </summary>
     public const short TABLE_SZ = 5000;
-    private string Signature;
+    protected string Signature;
     private byte newTableIdx;
 
 
@@ -32,6 +33,16 @@ namespace Symerix.PlcDrivers
       ActiveDriver = DriverManager.eDriverNames.MegaSquirt2;
       Signature = String.Empty;
       Settings = new MegaSquirt2Settings();
+    }
+
+    protected virtual int RuntimeTableIdx
+    {
+      get { return ((MegaSquirt2Settings)Settings).RuntimeTableIdx; }
+    }
+
+    protected virtual int SelectTableDelay
+    {
+      get { return ((MegaSquirt2Settings)Settings).SelectTableDelay; }
     }
 
     public override void SetupPort(LineMode aMode)
@@ -50,7 +61,7 @@ namespace Symerix.PlcDrivers
     public override bool InitPlcCommunication()
     {
 
-      Logger.Add(DriverManager.DriverNames[4]);
+      Logger.Add(DriverManager.DriverNames[(int)ActiveDriver]);
       Logger.Add("Init communication...");
 
 
@@ -183,7 +194,7 @@ namespace Symerix.PlcDrivers
       if ((data.command == PlcCmds.READ_PLC_IR) ||
           (data.command == PlcCmds.WRITE_PLC_IR))
       {
-        RetByte = Convert.ToByte(RUNTIME_TABLE_IDX);
+        RetByte = Convert.ToByte(RuntimeTableIdx);
       }
       else
       {
@@ -343,7 +354,7 @@ namespace Symerix.PlcDrivers
               IndPakData(data);
               // A configurable pause lets the ECU finish the table select before the offset frame
               // arrives.
-              System.Threading.Thread.Sleep(((MegaSquirt2Settings)Settings).SelectTableDelay);
+              System.Threading.Thread.Sleep(SelectTableDelay);
               Ret = WriteDataRaw(TXbuf, 0, TXlen);
               
               if (Ret)
