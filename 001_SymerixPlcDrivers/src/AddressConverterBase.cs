@@ -63,7 +63,7 @@ namespace Symerix.PlcDrivers
           break;
         case PlcStruc2.PlcRegisterTypes.SpecialRegisterRead:
         case PlcStruc2.PlcRegisterTypes.SpecialRegisterWrite:
-          String scmd = GetSpecialRegister(RegisterType, Offset);
+          String scmd = GetSpecialRegister(RegisterType, aAddress + Offset);
           if (scmd != String.Empty)
           {
             sb.Append(scmd);

@@ -106,12 +106,16 @@ namespace Symerix.PlcDrivers
                     }
                     else
                     {
-                        // For a non-DB prefix the block and element are not folded into the
-                        // address; the result is 100000 and the element becomes the bit flag.
-                        addr += 100000;
+                        // For a non-DB prefix the second part is the input word and the third the
+                        // bit flag, so "FW.48.3" gives 100048 with flag 3.
+                        addr = iDB + 100000;
 
                         aFlag = iElement;
                     }
+				}
+				else if (IDDM.IndexOf(splits[0], StringComparison.InvariantCultureIgnoreCase) < 0)
+				{
+					addr = iDB + 100000;
 				}
 			}
 

@@ -1105,6 +1105,7 @@ namespace Symerix.PlcDrivers
 
       if (antalMd > 0)
       {
+        plc1.antalRegisters = (ushort)antalMd;
         Buffer.BlockCopy(aData2.b, readOffset, plc1.b, 0, antalMd * 2);
         canProceed = m_Plc.ReadData(plc1);
       }

@@ -151,6 +151,7 @@ namespace Symerix.PlcDrivers
       Options.ByteIOtransferSz = 32;
       Options.MaxByteIOTrans = 56;
       Options.DumpOptions = 0;
+      Options.ByteSizeAddressing = 2;
     }
 
     public override int GetNumOfPlcAddresses(TypeCode aValueType)

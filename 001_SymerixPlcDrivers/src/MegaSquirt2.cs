@@ -379,6 +379,7 @@ namespace Symerix.PlcDrivers
                   }
                   else
                   {
+                    Ret = false;
                     if (RXlen > 0)
                     {
                       DumpBuffers(TXlen, RXlen, (DumpFlags)Settings.Options.DumpOptions);

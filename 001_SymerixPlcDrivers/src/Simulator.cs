@@ -134,7 +134,7 @@ namespace Symerix.PlcDrivers
 				case PlcCmds.READ_PLC_IR:
 				case PlcCmds.READ_PLC_FLOAT:
 				case PlcCmds.READ_PLC_STRING:
-					for (ushort i = 0; i < n; i++)
+					for (ushort i = 0; i < n / 2; i++)
 					{
 						short sdata = DM[data.address + i];
 						byte[] bdata = BitConverter.GetBytes(sdata);
