@@ -35,6 +35,9 @@ namespace Symerix.PlcDrivers
       Settings = new MegaSquirt2Settings();
     }
 
+    /// <summary>
+    /// Taken from the settings; VEMS, whose settings class differs, overrides both.
+    /// </summary>
     protected virtual int RuntimeTableIdx
     {
       get { return ((MegaSquirt2Settings)Settings).RuntimeTableIdx; }

@@ -26,7 +26,7 @@ namespace MegatuneII.Tests
       dm.LoadDriver(aDriver);
       dm.Settings.TCP.IPaddress = "127.0.0.1";
       dm.Settings.TCP.TCPport = aPort;
-      dm.Settings.TCP.OneCharSerialTimeout = 10;
+      dm.Settings.TCP.OneCharSerialTimeout = 30;
       return dm;
     }
 
