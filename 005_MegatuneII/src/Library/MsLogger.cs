@@ -11,7 +11,7 @@ namespace MegatuneII.Library
     /// raw value, for ToolUtil.Evaluate; a Scale of two characters or fewer logs the raw value.
     /// Raw units expected: MegaSquirt-2 map, tps, advance, batt and afr in tenths, mat and clt in
     /// tenths of °F, pw in 0.666 µs steps; VEMS map in kPa, tps in %, afr as the EGO byte, mat and
-    /// clt in °C + 100, pw in 0.1 ms, advance in 0.352° steps from -10°, batt in tenths of a volt.
+    /// clt in °C + 100, pw in 0.1 ms, advance in degrees, batt in tenths of a volt.
     /// </summary>
     public class MsLogger
     {
@@ -64,7 +64,7 @@ namespace MegatuneII.Library
             items.Add(new LogItem("mat", "MAT", temp, 1));
             items.Add(new LogItem("clt", "CLT", temp, 1));
             items.Add(new LogItem("pw", "PW", vems ? "v1*0.1" : "v1*0.000666", 3));
-            items.Add(new LogItem("advance", "Advance", vems ? "v1*0.352-10" : "v1*0.1", 1));
+            items.Add(new LogItem("advance", "Advance", vems ? "v1" : "v1*0.1", 1));
             items.Add(new LogItem("batt", "Batt", "v1*0.1", 1));
         }
 
