@@ -18,7 +18,5 @@ namespace Symerix.PlcDrivers
         public void DeleteSetting(string f, string id, string drv) { }
         public List<XmlListData> GetNameOfAllUserSettings(string f) { return new List<XmlListData>(); }
     }
-    public class Modbus : DriverDef { }
-    public class ABSLC500 : DriverDef { }
     public class VEMS : DriverDef { }
 }
