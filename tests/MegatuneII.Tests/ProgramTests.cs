@@ -19,12 +19,12 @@ public class ProgramTests
 {
     const BindingFlags Any = BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance;
 
-    static object Field(object aObj, string aName) { return aObj.GetType().GetField(aName, Any).GetValue(aObj); }
+    internal static object Field(object aObj, string aName) { return aObj.GetType().GetField(aName, Any).GetValue(aObj); }
 
-    static void Click(object aForm, string aHandler) { aForm.GetType().GetMethod(aHandler, Any).Invoke(aForm, new object[] { aForm, EventArgs.Empty }); }
+    internal static void Click(object aForm, string aHandler) { aForm.GetType().GetMethod(aHandler, Any).Invoke(aForm, new object[] { aForm, EventArgs.Empty }); }
 
     /// <summary>Runs aTest on its own STA thread, as the program's UI thread is.</summary>
-    static void OnUiThread(Action aTest)
+    internal static void OnUiThread(Action aTest)
     {
         Exception error = null;
         Thread t = new Thread(() => { try { aTest(); } catch (Exception e) { error = e is TargetInvocationException ? e.InnerException : e; } });
@@ -35,7 +35,7 @@ public class ProgramTests
     }
 
     /// <summary>What Program.Main does before its message loop: formMain set, the window shown.</summary>
-    static FormMain Start()
+    internal static FormMain Start()
     {
         Program.formMain = new FormMain();
         Program.formMain.Show();
@@ -43,7 +43,7 @@ public class ProgramTests
     }
 
     /// <summary>Clicks aHandler; the modal window it opens that aIsIt picks is handed to aAnswer.</summary>
-    static Form ClickAndAnswer(object aForm, string aHandler, Predicate<Form> aIsIt, Action<Form> aAnswer)
+    internal static Form ClickAndAnswer(object aForm, string aHandler, Predicate<Form> aIsIt, Action<Form> aAnswer)
     {
         Form seen = null;
         System.Windows.Forms.Timer timer = new System.Windows.Forms.Timer { Interval = 100 };
@@ -58,7 +58,7 @@ public class ProgramTests
         return seen;
     }
 
-    static string ConfigFile(FormMain aMain, string aName) { return Path.Combine(aMain.Project.ActiveConfigDir, aName); }
+    internal static string ConfigFile(FormMain aMain, string aName) { return Path.Combine(aMain.Project.ActiveConfigDir, aName); }
 
     [Fact]
     public void Start_ShowsTheButtonsAndTheVersionInTheStatusLine()
