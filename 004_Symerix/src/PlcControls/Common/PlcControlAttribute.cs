@@ -25,6 +25,26 @@ namespace Symerix.PlcControls.Common
          /// Control Type is a value type control.
          /// </summary>
          ValueControlType,
+         /// <summary>
+         /// Control Type is a control that writes to the Plc.
+         /// </summary>
+         WritableControl,
+         /// <summary>
+         /// Control Type is an analog value control.
+         /// </summary>
+         Analog,
+         /// <summary>
+         /// Control Type is a user Plc control.
+         /// </summary>
+         UserPlc_Control,
+         /// <summary>
+         /// Control Type is a value control.
+         /// </summary>
+         ValueControl,
+         /// <summary>
+         /// Control Type is a user Plc display.
+         /// </summary>
+         UserPlc_Display,
       }
       /// <summary>
       /// AllowMultiple is set, so one class can carry several of these attributes, each with its
