@@ -88,8 +88,6 @@ namespace Symerix.Tagdatabase
         /// <param name="aCopyElements">If true, we create new elements for each match. If false, we add the original objects</param>
         public TagList GetMatchingTags(List<string> aTags, bool aCopyElements)
             {
-            // Returns null rather than an empty list when either the database or the name list is
-            // empty, so callers must check for null.
             TagList result = new TagList(aTags.Count);
 
             if (m_TagDb.Count > 0 && aTags.Count > 0)
@@ -116,7 +114,7 @@ namespace Symerix.Tagdatabase
                 result.Sort();  // Sort it...
                 return result;
                 }
-            return null;
+            return result;
             }
 
 

@@ -433,7 +433,7 @@ namespace Symerix.PlcDrivers
                 }
                 finally
                 {
-                    PauseWorkThread = false;
+                    PauseWorkThread = !IsOnline;
                 }
             }
             return Result;
@@ -543,7 +543,7 @@ namespace Symerix.PlcDrivers
                 }
                 finally
                 {
-                    PauseWorkThread = false;
+                    PauseWorkThread = !IsOnline;
                 }
             }
             return Result;
@@ -657,7 +657,7 @@ namespace Symerix.PlcDrivers
                 aRcpTags = TagDb.GetMatchingTags(aUserTags, true);
                 AllIsOk = true;
             }
-            PauseWorkThread = false;
+            PauseWorkThread = !IsOnline;
             Logger.Add("Finished reading recipe...");
             if (AllIsOk)
             {
@@ -767,7 +767,7 @@ namespace Symerix.PlcDrivers
             this.DoAddUserTags(aUserTaglist);
             if (!WasPaused)
             {
-                this.PauseWorkThread = false;
+                this.PauseWorkThread = !IsOnline;
             }
         }
 
@@ -1195,6 +1195,7 @@ namespace Symerix.PlcDrivers
                     StopTimer();
                     this.PauseWorkThread = true;
                     base.GoOffline();
+                    this.ReleaseClosePort.Set();
                 }
             }
 

@@ -431,9 +431,9 @@ namespace Symerix.PlcDrivers.Recipe
                else
                {
                   double val = recItem.Values[0].Value;
-                  if (aTags[i].ValueType != TypeCode.Double)
+                  if (aTags[i].ValueType != TypeCode.Single)
                   {
-                     // For non-double tags, the value is rounded up and not to nearest: 2.1
+                     // For non-Single tags, the value is rounded up and not to nearest: 2.1
                      // becomes 3, and -2.7 becomes -2.
                      val = Math.Ceiling(val);
                   }
@@ -549,9 +549,9 @@ namespace Symerix.PlcDrivers.Recipe
       /// <param name="aData">Optional additional data.</param>
       public void Add(TagElement aTag, object aData)
       {
-         // PlcValue must be numeric text; a flag tag's text must also convert, or this throws
-         // before anything is added.
-         double val = Convert.ToDouble(aTag.PlcValue);
+         // PlcValue must be numeric text, or this throws before anything is added. A flag stores
+         // its bit as 1 or 0.
+         double val = aTag.IsFlag ? (aTag.PlcValueBool ? 1 : 0) : Convert.ToDouble(aTag.PlcValue);
          RecipeElement item = new RecipeElement(aTag.Tag, val);
          item.IsFlag = aTag.IsFlag;
          if (aData != null)
@@ -689,8 +689,10 @@ namespace Symerix.PlcDrivers.Recipe
                {
                   ret = aPlc.WriteTag(tags);
                }
-               // A group made only of flags skips WriteTag, so ret still holds the previous
-               // group's result, which is false for the first group.
+               else
+               {
+                  ret = lstFlags.Count > 0;
+               }
                if (!ret)
                {
                   // Writing stops at the first failed group, so lower priorities are never written
