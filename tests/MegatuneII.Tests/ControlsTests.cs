@@ -228,6 +228,23 @@ namespace MegatuneII.Tests
         }
 
         [Fact]
+        public void IpAddressBoxMovesToTheNextFieldOnADotWhenItsOwnFieldIsValid()
+        {
+            Form lForm = new Form();
+            IpAddressBox lIp = new IpAddressBox();
+            lForm.Controls.Add(lIp);
+            lForm.Show();
+            lIp.Text = ".5.0.0";                      // first field empty, second one valid
+            TextBox lSecond = lIp.IpBoxes[1];
+            lSecond.Focus();
+            Application.DoEvents();
+            lSecond.Select(1, 0);
+            Raise(lSecond, "OnKeyPress", new KeyPressEventArgs('.'));
+            Assert.True(lIp.IpBoxes[2].Focused);
+            lForm.Dispose();
+        }
+
+        [Fact]
         public void PlcControlsShowTheirTagsAndWriteThem()
         {
             TagList lDb = new TagList(4);

@@ -204,7 +204,7 @@ namespace Symerix.PlcControls.Setup
                     // that is not fully selected.
                     if (IpBoxes[thisBoxIndex].Text != string.Empty && IpBoxes[thisBoxIndex].Text.Length != IpBoxes[thisBoxIndex].SelectionLength)
                     {
-                        if (IsValid(prevTextBox.Text))
+                        if (IsValid(IpBoxes[thisBoxIndex].Text))
                         {
                             nextTextBox.Focus();
                             nextTextBox.SelectAll();
