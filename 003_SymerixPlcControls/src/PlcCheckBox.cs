@@ -93,7 +93,7 @@ namespace Symerix.PlcControls
 
                     Cursor.Current = Cursors.WaitCursor;    // be polite and inform the user to hold back on the mouse-button for a while
 
-                    TagElement tag = performer.ControlTags[0] ;
+                    TagElement tag = new TagElement(performer.ControlTags[0]) ;	// a copy: the poller refreshes the database element meanwhile
                     if (tag.IsFlag)
                     {
                         // The value written is the inverse of the current state; Checked flips

@@ -154,7 +154,7 @@ namespace Symerix.PlcControls
 						// picture back while the PLC has not yet taken the new bit.
 						skipRefresh = 2;
 						Cursor.Current = Cursors.WaitCursor;
-						TagElement tagElement = tag.ControlTags[0];
+						TagElement tagElement = new TagElement(tag.ControlTags[0]);	// a copy: the poller refreshes the database element meanwhile
 						if( tagElement.IsFlag )
 						{
 							// The flag tag is written with the inverse of the shown state, and the

@@ -95,7 +95,7 @@ namespace Symerix.PlcControls
 
 						Cursor.Current							= Cursors.WaitCursor;
 
-						TagElement	 tagElem					= tag.ControlTags[0];
+						TagElement	 tagElem					= new TagElement( tag.ControlTags[0] );	// a copy: the poller refreshes the database element meanwhile
 						
 						TagElement	 tagElemTmp;
 
