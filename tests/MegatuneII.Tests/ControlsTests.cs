@@ -262,6 +262,7 @@ namespace MegatuneII.Tests
             }
             PlcManager lPlc = new PlcManager();
             lPlc.LoadDriver("Simulate");
+            lPlc.Settings.TCP.IPaddress = "127.0.0.1";
             lPlc.LoadTagDatabase(lDb);
             Assert.True(lPlc.ConnectPlc(DriverDef.LineMode.Tcp));
 
@@ -281,6 +282,7 @@ namespace MegatuneII.Tests
             Assert.True(lPlc.GoOnline());
             Assert.True(lPlc.WriteTag("Word", "42"));
             Assert.True(lPlc.WriteFlag("Flag1", true));
+            Assert.True(lPlc.WriteFlag("Flag2", true));
 
             ManualResetEvent lPolled = new ManualResetEvent(false);
             lPlc.evUpdatedTagsEvent += delegate { lPolled.Set(); };
@@ -291,6 +293,7 @@ namespace MegatuneII.Tests
             Assert.Equal(42, lBar.Value);
             Assert.False(lLabelFlag.Checked);
             Assert.True(lCheckBox.Checked);
+            Assert.True(lImageFlag.Checked);
 
             lLabel.SetPlcValue(7);                    // what the keypad hands over through IPlcWriter
             Click(lLabelFlag);
@@ -299,7 +302,7 @@ namespace MegatuneII.Tests
             TagElement lTag2;
             Assert.True(lPlc.ReadRecipe("Word", true, out lTag2));
             Assert.Equal(7, lTag2.PlcValueDouble);
-            foreach (var f in new[] { Tuple.Create("Flag0", true), Tuple.Create("Flag1", false), Tuple.Create("Flag2", true) })
+            foreach (var f in new[] { Tuple.Create("Flag0", true), Tuple.Create("Flag1", false), Tuple.Create("Flag2", false) })
             {
                 Assert.True(lPlc.ReadRecipe(f.Item1, true, out lTag2));
                 Assert.Equal(f.Item2, lTag2.PlcValueBool);
