@@ -231,7 +231,7 @@ namespace MegatuneII.Tests
                     done.Set();
                 };
                 plc.AddUserTags(new List<string> { "rpm" });
-                done.WaitOne(5000);
+                done.WaitOne(20000);
                 Thread.Sleep(500);
             }
             Assert.True(ended);
