@@ -129,7 +129,7 @@ public class ConnectTests
             Form box = ClickAndAnswer(f, "bnConnectPlc_Click", d => d.Text == "Warning", d => d.Close());
             Assert.Contains("Cannot connect! (see Communication log)", box.GetType().GetFields(BindingFlagsAll).Select(x => x.GetValue(box) as string));
             Assert.False(f.Plc.IsOnline);
-            Assert.Contains("127.0.0.1", File.ReadAllText(log));
+            Assert.Contains("Connection refused", File.ReadAllText(log));
             f.Hide();
         });
     }
