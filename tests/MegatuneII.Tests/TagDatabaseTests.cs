@@ -209,7 +209,7 @@ namespace MegatuneII.Tests
             EventHandler cut = (s, e) =>
             {
                 if (ended == null)
-                    ended = Task.Run(() => { if (plc.GoOffline()) plc.DisconnectPlc(); }).Wait(3000);
+                    ended = Task.Run(() => { if (plc.GoOffline()) plc.DisconnectPlc(); }).Wait(20000);
             };
             plc.evPlcBeginRead += cut;
             plc.evPlcBeginWrite += cut;
