@@ -1,7 +1,7 @@
 // Stand-in for a PLC behind a serial-to-network bridge (a device that cannot be had here): a TCP
-// server on 127.0.0.1 answering the Modbus RTU, Omron Host Link or Allen Bradley DF1 (full duplex,
-// CRC or BCC) frames of the 001 drivers from its own register memory: reads return what is
-// stored, writes store.
+// server on 127.0.0.1 answering the Modbus RTU, Omron Host Link, Allen Bradley DF1 (full duplex,
+// CRC or BCC) or Siemens S7-200 PPI frames of the 001 drivers from its own register memory:
+// reads return what is stored, writes store.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -14,15 +14,19 @@ namespace EcuStandIn
 {
     public class PlcServer
     {
-        public enum Dialect { ModbusRtu, OmronHostLink, Df1Crc, Df1Bcc }
+        public enum Dialect { ModbusRtu, OmronHostLink, Df1Crc, Df1Bcc, S7Ppi }
 
         /// <summary>Word registers answered: Modbus holding registers, Omron DM and IR words.</summary>
         public const int Words = 0x8000;
 
+        /// <summary>S7-200 V memory bytes answered: VB0 to VB10239, as a CPU 226 has.</summary>
+        public const int VBytes = 10240;
+
         /// <summary>
         /// The memory as the bytes go on the line. Modbus and Omron DM words at 2 * address, high
         /// byte first, Omron IR words after them; DF1 file words at 2 * (file * 256 + element), low
-        /// byte first, DF1 float elements at 0x20000 + 4 * (file * 256 + element).
+        /// byte first, DF1 float elements at 0x20000 + 4 * (file * 256 + element). S7-200 V memory
+        /// byte n at n.
         /// </summary>
         public readonly byte[] Memory = new byte[0x60000];
 
@@ -94,6 +98,8 @@ namespace EcuStandIn
                         ModbusFrame(s);
                     else if (dialect == Dialect.OmronHostLink)
                         OmronFrame(s);
+                    else if (dialect == Dialect.S7Ppi)
+                        PpiFrame(s);
                     else
                         Df1Frame(s);
                 }
@@ -292,6 +298,59 @@ namespace EcuStandIn
             else
                 f.Add((byte)-sum);
             s.Write(f.ToArray(), 0, f.Count);
+        }
+
+        // S7-200 over PPI: takes the request frame (68 L L 68 DA SA 6C PDU sum 16), acknowledges
+        // it with E5, takes the request for the reply (10 DA SA 5C sum 16) and sends the reply
+        // frame 68 L L 68 SA DA 08 PDU sum 16.
+        private void PpiFrame(Stream s)
+        {
+            byte[] f = Read(s, Read(s, 4)[1] + 2);
+            s.WriteByte(0xE5);
+            Read(s, 6);
+            List<byte> r = new List<byte> { f[1], f[0], 0x08 };
+            byte[] pdu = new byte[f.Length - 5];
+            Array.Copy(f, 3, pdu, 0, pdu.Length);
+            r.AddRange(S7Answer(pdu));
+            byte sum = 0;
+            r.ForEach(b => sum += b);
+            r.InsertRange(0, new byte[] { 0x68, (byte)r.Count, (byte)r.Count, 0x68 });
+            r.AddRange(new byte[] { sum, 0x16 });
+            s.Write(r.ToArray(), 0, r.Count);
+        }
+
+        // The S7 job PDU: setup communication (0xF0) answers a PDU length of 240; read (0x04) and
+        // write (0x05) of one item of V memory (area 0x84, DB 1) go to Memory. Any other item
+        // gets error 0x0A, an address past VBytes 0x05.
+        private byte[] S7Answer(byte[] q)
+        {
+            List<byte> pa = new List<byte> { q[10], 1 };
+            List<byte> da = new List<byte>();
+            if (q[10] == 0xF0)
+                pa = new List<byte> { 0xF0, 0, 0, 1, 0, 1, 0, 240 };
+            else
+            {
+                int n = (q[16] << 8) | q[17];
+                int addr = ((q[21] << 16) | (q[22] << 8) | q[23]) / 8;
+                byte code = 0xFF;
+                if (q[12] != 0x12 || q[13] != 0x0A || q[18] != 0 || q[19] != 1 || q[20] != 0x84)
+                    code = 0x0A;
+                else if (addr + n > VBytes)
+                    code = 0x05;
+                da.Add(code);
+                if (q[10] == 0x05 && code == 0xFF)
+                    Array.Copy(q, 28, Memory, addr, n);
+                if (q[10] == 0x04 && code == 0xFF)
+                {
+                    da.AddRange(new byte[] { 0x04, (byte)(n * 8 >> 8), (byte)(n * 8) });
+                    for (int i = 0; i < n; i++)
+                        da.Add(Memory[addr + i]);
+                }
+            }
+            List<byte> r = new List<byte> { 0x32, 0x03, 0, 0, q[4], q[5], 0, (byte)pa.Count, 0, (byte)da.Count, 0, 0 };
+            r.AddRange(pa);
+            r.AddRange(da);
+            return r.ToArray();
         }
     }
 }

@@ -2,7 +2,7 @@
 // bridge: a TCP server on 127.0.0.1 that the drivers reach through their TCP line.
 //   EcuStandIn <port> [dialect]
 // dialect "ms2" (the default) answers the MegaSquirt2 frames and VEMS' 'A' (EcuServer.cs);
-// "modbus", "omron", "df1" and "df1bcc" answer as a PLC (PlcServer.cs).
+// "modbus", "omron", "df1", "df1bcc" and "s7ppi" answer as a PLC (PlcServer.cs).
 using System;
 using System.Threading;
 
@@ -15,7 +15,7 @@ namespace EcuStandIn
       int port;
       if (args.Length < 1 || !int.TryParse(args[0], out port))
       {
-        Console.Error.WriteLine("usage: EcuStandIn <port> [dialect]   (dialect: ms2, modbus, omron, df1, df1bcc)");
+        Console.Error.WriteLine("usage: EcuStandIn <port> [dialect]   (dialect: ms2, modbus, omron, df1, df1bcc, s7ppi)");
         return 2;
       }
       string dialect = args.Length > 1 ? args[1].ToLowerInvariant() : "ms2";
@@ -30,8 +30,8 @@ namespace EcuStandIn
           stop = ecu.Stop;
           break;
 
-        case "modbus": case "omron": case "df1": case "df1bcc":
-          PlcServer plc = new PlcServer((PlcServer.Dialect)Array.IndexOf(new[] { "modbus", "omron", "df1", "df1bcc" }, dialect));
+        case "modbus": case "omron": case "df1": case "df1bcc": case "s7ppi":
+          PlcServer plc = new PlcServer((PlcServer.Dialect)Array.IndexOf(new[] { "modbus", "omron", "df1", "df1bcc", "s7ppi" }, dialect));
           plc.Start(port);
           stop = plc.Stop;
           break;

@@ -1,9 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
-using System.Net;
-using System.Net.Sockets;
-using System.Threading;
 using EcuStandIn;
 using Symerix.PlcDrivers;
 using Xunit;
@@ -146,115 +143,26 @@ namespace MegatuneII.Tests
         [Fact]
         public void S7200Ppi_WriteThenRead_VMemoryThroughS7Basis()
         {
-            PpiPeer peer = new PpiPeer();
-            DriverManager dm = Online("Siemens S7-200 PPI", peer.Port);
+            PlcServer plc = Server(PlcServer.Dialect.S7Ppi);
+            DriverManager dm = Online("Siemens S7-200 PPI", plc.Port);
 
             Assert.True(Logged("Partner offered PDU length: 240"));
             Assert.Equal(new byte[] { 1, 2, 3, 4 }, WriteRead(dm, 10, 4, 1, 2, 3, 4));
-            Assert.Equal(new byte[] { 1, 2, 3, 4 }, Slice(peer.V, 10, 4));
+            Assert.Equal(new byte[] { 1, 2, 3, 4 }, Slice(plc.Memory, 10, 4));
             dm.ClosePort();
-            peer.Listener.Stop();
+            plc.Stop();
         }
 
         [Fact]
         public void S7200Ppi_ItemErrorCode_FailsTheReadAndIsLogged()
         {
-            PpiPeer peer = new PpiPeer();
-            DriverManager dm = Online("Siemens S7-200 PPI", peer.Port);
+            PlcServer plc = Server(PlcServer.Dialect.S7Ppi);
+            DriverManager dm = Online("Siemens S7-200 PPI", plc.Port);
 
-            Assert.False(dm.ReadData(new PlcStruc2(peer.V.Length, 2)));
+            Assert.False(dm.ReadData(new PlcStruc2(PlcServer.VBytes, 2)));
             Assert.True(Logged("S7 error 5: the desired address is beyond limit for this PLC"));
             dm.ClosePort();
-            peer.Listener.Stop();
-        }
-
-        /// <summary>
-        /// S7-200 over PPI: takes the request frame (68 L L 68 DA SA 6C PDU sum 16), acknowledges
-        /// it with E5, takes the request for the reply (10 DA SA 5C sum 16) and sends the reply
-        /// frame. It answers setup communication with a PDU length of 240, and reads and writes
-        /// of V memory (area 0x84, DB 1) from V; any other request PDU gets item error 0x0A, an
-        /// address past V error 0x05.
-        /// </summary>
-        private sealed class PpiPeer
-        {
-            public readonly TcpListener Listener = new TcpListener(IPAddress.Loopback, 0);
-            public readonly byte[] V = new byte[100];
-
-            public PpiPeer()
-            {
-                Listener.Start();
-                new Thread(Serve) { IsBackground = true }.Start();
-            }
-
-            public int Port
-            {
-                get { return ((IPEndPoint)Listener.LocalEndpoint).Port; }
-            }
-
-            private static byte[] Read(Stream s, int n)
-            {
-                byte[] b = new byte[n];
-                for (int got = 0, r; got < n; got += r)
-                    if ((r = s.Read(b, got, n - got)) <= 0)
-                        throw new IOException();
-                return b;
-            }
-
-            private void Serve()
-            {
-                try
-                {
-                    using (TcpClient c = Listener.AcceptTcpClient())
-                    {
-                        NetworkStream s = c.GetStream();
-                        while (true)
-                        {
-                            byte[] f = Read(s, Read(s, 4)[1] + 2);
-                            s.WriteByte(0xE5);
-                            Read(s, 6);
-                            List<byte> r = new List<byte> { f[1], f[0], 0x08 };
-                            r.AddRange(Answer(Slice(f, 3, f.Length - 5)));
-                            byte sum = 0;
-                            r.ForEach(b => sum += b);
-                            r.InsertRange(0, new byte[] { 0x68, (byte)r.Count, (byte)r.Count, 0x68 });
-                            r.AddRange(new byte[] { sum, 0x16 });
-                            s.Write(r.ToArray(), 0, r.Count);
-                        }
-                    }
-                }
-                catch (IOException) { }
-                catch (SocketException) { }
-            }
-
-            private byte[] Answer(byte[] q)
-            {
-                List<byte> pa = new List<byte> { q[10], 1 };
-                List<byte> da = new List<byte>();
-                if (q[10] == 0xF0)
-                    pa = new List<byte> { 0xF0, 0, 0, 1, 0, 1, 0, 240 };
-                else
-                {
-                    int n = (q[16] << 8) | q[17];
-                    int addr = ((q[21] << 16) | (q[22] << 8) | q[23]) / 8;
-                    byte code = 0xFF;
-                    if (q[12] != 0x12 || q[13] != 0x0A || q[18] != 0 || q[19] != 1 || q[20] != 0x84)
-                        code = 0x0A;
-                    else if (addr + n > V.Length)
-                        code = 0x05;
-                    da.Add(code);
-                    if (q[10] == 0x05 && code == 0xFF)
-                        Array.Copy(q, 28, V, addr, n);
-                    if (q[10] == 0x04 && code == 0xFF)
-                    {
-                        da.AddRange(new byte[] { 0x04, (byte)(n * 8 >> 8), (byte)(n * 8) });
-                        da.AddRange(Slice(V, addr, n));
-                    }
-                }
-                List<byte> r = new List<byte> { 0x32, 0x03, 0, 0, q[4], q[5], 0, (byte)pa.Count, 0, (byte)da.Count, 0, 0 };
-                r.AddRange(pa);
-                r.AddRange(da);
-                return r.ToArray();
-            }
+            plc.Stop();
         }
     }
 }
