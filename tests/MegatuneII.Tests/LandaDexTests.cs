@@ -128,6 +128,17 @@ namespace MegatuneII.Tests
         }
 
         [Fact]
+        public void DataLogManager_PartialLineKeepsEachValueInItsColumn()
+        {
+            DataLogManager log = new DataLogManager();
+            log.LogData(new Dictionary<string, double> { { "rpm", 900 }, { "map", 35 }, { "clt", 80 } });
+            log.LogData(new Dictionary<string, double> { { "clt", 85 } });
+            log.LogData("map", 95);
+            Assert.Equal(new[] { 0.0, 0.0, 85.0 }, log.LogValues[1].Values.ConvertAll(v => v.LogValue));
+            Assert.Equal(new[] { 0.0, 95.0, 0.0 }, log.LogValues[2].Values.ConvertAll(v => v.LogValue));
+        }
+
+        [Fact]
         public void MathHelper_CalcPercentCountsFromMin()
         {
             Assert.Equal(50.0, MathHelper.CalcPercent(10.0, 20.0, 15.0));

@@ -310,19 +310,21 @@ namespace LandaDex.Datalog
 				// column keeps its tag.
 				if(aDict.TryGetValue(m_ValueNames[j].TagName, out value))
                 {
+					// Columns skipped before this one get zeroes, so the value lands in its own column.
+					for (int k = thisLine.Values.Count; k < j; k++)
+						thisLine.Add(0);
 					thisLine.Add(value);
 				}
 			}
-            // if we have all of them, log this line
+            // if the line is full (up to the last column), log this line
 			if (thisLine.Values.Count == m_ValueNames.Count)
 			{
 				m_LogValues.Add(thisLine);
 			}
 			else
             {
-                // A partial match keeps only the values found, packed from the first column and
-                // padded with zeros; the later values are shifted left rather than kept in their
-                // own column. E.g. columns A,B,C with only C given stores C,0,0.
+                // A partial match keeps each value found in its own column, with zeros for the
+                // missing ones. E.g. columns A,B,C with only A given stores A,0,0.
                 if (thisLine.Values.Count > 0)
                 {
                     // Fill the missing values with zeroes ...
