@@ -254,9 +254,9 @@ namespace LandaDex
 
             string help = v.ToString();
             // Find the decimal sign 
-            int found = help.IndexOf(",", 0, help.Length);
+            int found = help.IndexOf(System.Globalization.NumberFormatInfo.CurrentInfo.NumberDecimalSeparator, 0, help.Length);
             // Copy/move the string 
-            if (found < help.Length && found > 0 && help.Length - (found+aDecimals) >= found)
+            if (found < help.Length && found > 0 && help.Length - (found+aDecimals) > 0)
                 help = help.Remove(found+aDecimals, help.Length-(found+aDecimals));
             // Attach the units string
             if (AppendUnits)

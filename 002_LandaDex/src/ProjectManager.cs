@@ -59,9 +59,9 @@ namespace LandaDex
         private void InitProject()
         {
             m_ActiveProjectType = ProjectTypes.Default;
-            // GetCallingAssembly here returns the assembly that called InitProject, which is this
-            // assembly itself, not the application that uses it.
-            m_MyApplicationName = "WelmeTor " + Assembly.GetCallingAssembly().GetName().Name;
+            // The application's own assembly names the user folder; a host without one (a test
+            // runner's domain) falls back to this assembly.
+            m_MyApplicationName = "WelmeTor " + (Assembly.GetEntryAssembly() ?? Assembly.GetCallingAssembly()).GetName().Name;
             m_MyProjectName = m_InitProjectDirName;
 
             if (Win32Kernel.FullFramework())
@@ -360,11 +360,9 @@ namespace LandaDex
         //<associated system special folder>\<applicationname>\<projectname>
         public string MyBaseDir
         {
-            // m_InitSystemFolder is used here, so a change to MySystemFolder does not affect this
-            // path.
             get
             {
-                return Path.Combine(Environment.GetFolderPath(m_InitSystemFolder), MyApplicationName);
+                return Path.Combine(Environment.GetFolderPath(m_MySystemFolder), MyApplicationName);
             }
         }
 

@@ -118,19 +118,15 @@ namespace LandaDex
             }
         }
 
-        /// <summary>
-        /// The rectangle's Width and Height are passed where the native call expects the right and
-        /// bottom edges, so the rectangle is drawn as intended only when X and Y are zero.
-        /// </summary>
         public static bool RoundRect(IntPtr hdc, System.Drawing.Rectangle aRect, int nWidth, int nHeight)
         {
             if (FullFramework())
             {
-                return WinAPI.Win32.RoundRect(hdc, aRect.X, aRect.Y, aRect.Width, aRect.Height, nWidth, nHeight);
+                return WinAPI.Win32.RoundRect(hdc, aRect.X, aRect.Y, aRect.Right, aRect.Bottom, nWidth, nHeight);
             }
             else
             {
-                return WinAPI.CE.RoundRect(hdc, aRect.X, aRect.Y, aRect.Width, aRect.Height, nWidth, nHeight);
+                return WinAPI.CE.RoundRect(hdc, aRect.X, aRect.Y, aRect.Right, aRect.Bottom, nWidth, nHeight);
             }
         }
 
@@ -152,17 +148,18 @@ namespace LandaDex
         /// </summary>
         public static void DrawGradient(System.Drawing.Graphics aGr, System.Drawing.Rectangle aRect, EasyGradientFill.FillDirection aFillDirection, int aGradientOffsetStart, int aGradientOffsetEnd, System.Drawing.Color aStartColor, System.Drawing.Color aEndColor, bool aButtonState)
         {
-            // A margin of 0 or 1 pixel is not filled separately; the gradient rectangle begins at
-            // the offset anyway.
-            if (aGradientOffsetStart > 1)
+            // A margin of 0 pixels is not filled; the gradient rectangle begins at the offset.
+            if (aGradientOffsetStart > 0)
             {
                 if (aFillDirection == EasyGradientFill.FillDirection.LeftToRight)
                 {
-                    aGr.FillRectangle(new SolidBrush((aButtonState ? aEndColor : aStartColor)), 0, 0, aGradientOffsetStart, aRect.Height);
+                    using (SolidBrush brush = new SolidBrush((aButtonState ? aEndColor : aStartColor)))
+                        aGr.FillRectangle(brush, 0, 0, aGradientOffsetStart, aRect.Height);
                 }
                 else
                 {
-                    aGr.FillRectangle(new SolidBrush((aButtonState ? aEndColor : aStartColor)), 0, 0, aRect.Width, aGradientOffsetStart);
+                    using (SolidBrush brush = new SolidBrush((aButtonState ? aEndColor : aStartColor)))
+                        aGr.FillRectangle(brush, 0, 0, aRect.Width, aGradientOffsetStart);
                 }
             }
             // The margin fills use 0 as their origin, so aRect is expected to start at 0,0.
@@ -180,15 +177,17 @@ namespace LandaDex
                 aGradientRect.Height = aGradientRect.Height - aGradientOffsetStart - aGradientOffsetEnd;
             }
             EasyGradientFill.Fill(aGr, aGradientRect, (aButtonState ? aEndColor : aStartColor), (aButtonState ? aStartColor : aEndColor), aFillDirection);
-            if (aGradientOffsetEnd > 1)
+            if (aGradientOffsetEnd > 0)
             {
                 if (aFillDirection == EasyGradientFill.FillDirection.LeftToRight)
                 {
-                    aGr.FillRectangle(new SolidBrush((aButtonState ? aStartColor : aEndColor)), aGradientRect.X + aGradientRect.Width, 0, aGradientOffsetEnd, aGradientRect.Height);
+                    using (SolidBrush brush = new SolidBrush((aButtonState ? aStartColor : aEndColor)))
+                        aGr.FillRectangle(brush, aGradientRect.X + aGradientRect.Width, 0, aGradientOffsetEnd, aGradientRect.Height);
                 }
                 else
                 {
-                    aGr.FillRectangle(new SolidBrush((aButtonState ? aStartColor : aEndColor)), 0, aGradientRect.Y + aGradientRect.Height, aGradientRect.Width, aGradientOffsetEnd);
+                    using (SolidBrush brush = new SolidBrush((aButtonState ? aStartColor : aEndColor)))
+                        aGr.FillRectangle(brush, 0, aGradientRect.Y + aGradientRect.Height, aGradientRect.Width, aGradientOffsetEnd);
                 }
             }
         }
