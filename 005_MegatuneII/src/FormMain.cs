@@ -518,12 +518,13 @@ namespace MegatuneII
 		}
 		
 		/// <summary>
-		/// Drops an update while a refresh is still running or form updates are off, so bursts
-		/// never queue up; the refresh itself runs on the UI thread via BeginInvoke.
+		/// Drops an update while a refresh is queued or still running or form updates are off, so
+		/// bursts never queue up; the refresh itself runs on the UI thread via BeginInvoke.
 		/// </summary>
 		private void evUpdatePlcControlsEventHandler(object src,PlcManager.UpdatedTagsEventArgs aUte)
 		{
             if (UpdateFlag || !doUpdateForm) return;
+            UpdateFlag = true;
             this.BeginInvoke(uiHelper.delegate_UpdatedPlcValue, new object[]{aUte});
 		}
 
@@ -1452,16 +1453,15 @@ namespace MegatuneII
                 FileLogger.WriteLine("\"Pocket VMS " + DateTime.Now.ToLongDateString() + "\"");
                 FileLogger.WriteLine(logger.GetHeader());
                 bnLogging.LabelText = "Stop logging";
+                // The timer is enabled before the thread starts because the thread's loop
+                // condition is LogTimer.Enabled.
+                LogTimer.Enabled = true;
                 starter = new ThreadStart(ThreadLogger);
                 thread = new Thread(starter);
                 thread.IsBackground = true;
                 thread.Start();
                 // Priority is set after Start, so the thread briefly runs at normal priority.
                 thread.Priority = ThreadPriority.Lowest;
-                // The timer is enabled last because the thread's loop condition is
-                // LogTimer.Enabled; the thread may check it before this line, and then it ends at
-                // once and writes nothing.
-                LogTimer.Enabled = true;
             }
             else
                 MessageBox.Show("Logging folder not found!", "Warning", MessageBoxButtons.OK, MessageBoxIcon.Warning, MessageBoxDefaultButton.Button1);
@@ -1469,13 +1469,12 @@ namespace MegatuneII
 
         /// <summary>
         /// Clearing LogTimer.Enabled first ends the logger loop; the writer is closed only after
-        /// the join so the thread is not mid-write. The join is bounded to 2000 ms, so a read stuck
-        /// longer than that overlaps with the close.
+        /// the join, which waits for a row being built to be written.
         /// </summary>
         private void StopLogger()
         {
             LogTimer.Enabled = false;
-            thread.Join(2000);
+            thread.Join();
             FileLogger.Flush();
             FileLogger.Close();
             logger = null;
@@ -1524,13 +1523,9 @@ namespace MegatuneII
                                 StringBuilder sb = new StringBuilder(recipe.Count + 5);
 
                                 DateTime dt = DateTime.Now;
-                                // The time column is minute.second with no hour and no zero
-                                // padding, so 12:05:07 is written as "5.7" and the value wraps
-                                // every hour.
-                                string logtime = dt.Minute.ToString();
-                                // DateTime.Now is read a second time here, so across a minute
-                                // boundary the minute and second can come from different instants.
-                                logtime += '.' + DateTime.Now.Second.ToString();
+                                // The time column is the second of the day to a tenth, so
+                                // 12:05:07.3 is written as "43507.3".
+                                string logtime = dt.TimeOfDay.TotalSeconds.ToString("0.0");
 
                                 sb.Append(logtime);
                                 sb.Append(delim);

@@ -129,11 +129,12 @@ namespace MegatuneII
 		}
 
 		/// <summary>
-		/// Skips an update while the last one is still being shown, as FormMain does.
+		/// Skips an update while the last one is still queued or being shown, as FormMain does.
 		/// </summary>
 		private void evUpdatePlcControlsEventHandler(object src, PlcManager.UpdatedTagsEventArgs aUte)
 		{
 			if (UpdateFlag || !m_Bound) return;
+			UpdateFlag = true;
 			this.BeginInvoke(uiHelper.delegate_UpdatedPlcValue, new object[] { aUte });
 		}
 	}

@@ -26,8 +26,8 @@ namespace MegatuneII
     private static int m_OwnerWidth;
     private static int m_OwnerHeight;
     /// <summary>
-    /// Holds text set before the form exists; only the last value is kept, and the constructor
-    /// shows it.
+    /// Holds text set before the form's window exists; only the last value is kept, and the
+    /// constructor shows what was set before it ran.
     /// </summary>
     private static string m_TempStatus = string.Empty;
     /// <summary>
@@ -157,7 +157,7 @@ namespace MegatuneII
     {
       set
       {
-        if ( m_instance == null )
+        if ( ( m_instance == null ) || !m_instance.IsHandleCreated )
         {
           m_TempStatus = value;
         }

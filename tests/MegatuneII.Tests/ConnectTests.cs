@@ -150,6 +150,7 @@ public class ConnectTests
                 FormMain f = StartFor(ControllerTypes.MegasquirtBG, port, dir);
                 Click(f, "bnConnectPlc_Click");
                 Pump(1000); // the first polling cycle, whose values the logger takes
+                double started = Math.Round(DateTime.Now.TimeOfDay.TotalSeconds, 1);
                 Click(f, "bnLogging_Click");
                 Pump(2500);
                 Click(f, "bnLogging_Click");
@@ -160,6 +161,19 @@ public class ConnectTests
                 foreach (string row in lines.Skip(2))
                     Assert.Equal(11, row.TrimEnd('\t').Split('\t').Length);
                 Assert.InRange(double.Parse(lines[2].Split('\t')[2]), 800, 6000);
+                // The time column is the second of the day, rising from row to row.
+                double[] times = lines.Skip(2).Select(r => double.Parse(r.Split('\t')[0])).ToArray();
+                Assert.InRange(times[0], started, DateTime.Now.TimeOfDay.TotalSeconds);
+                Assert.Equal(times.OrderBy(t => t), times);
+                Assert.Equal(times.Length, times.Distinct().Count());
+
+                // Stop while a row of many tags is built, longer than 2 s: the row is finished first.
+                System.Threading.Thread.Sleep(1100); // a new file name (it has the seconds)
+                Click(f, "bnLogging_Click");
+                ((MsLogger)Field(f, "logger")).items.AddRange(Enumerable.Repeat(new MsLogger.LogItem("rpm", "RPM", "v1*1", 0), 50));
+                Pump(1000);
+                Click(f, "bnLogging_Click");
+                Assert.Equal(61, File.ReadAllLines(Directory.GetFiles(dir).OrderBy(n => n).Last()).Last().TrimEnd('\t').Split('\t').Length);
 
                 // Exit while logging: the closing program stops the logger, which flushes every row.
                 System.Threading.Thread.Sleep(1100); // a new file name (it has the seconds)

@@ -170,6 +170,33 @@ public class ProgramTests
     }
 
     [Fact]
+    public void StartLogging_TheLoggerThreadRunsUntilStopped()
+    {
+        string dir = Path.Combine(Path.GetTempPath(), "msl" + Guid.NewGuid().ToString("N"));
+        Directory.CreateDirectory(dir);
+        try
+        {
+            OnUiThread(() =>
+            {
+                FormMain f = Start();
+                f.ApplSetting.LoggingDir = dir;
+                for (int i = 0; i < 50; i++) // the thread may run before the button's handler ends
+                {
+                    Click(f, "bnLogging_Click");
+                    Thread.Sleep(50);
+                    Assert.True(((Thread)Field(f, "thread")).IsAlive, "round " + i);
+                    Click(f, "bnLogging_Click");
+                }
+                f.Hide();
+            });
+        }
+        finally
+        {
+            Directory.Delete(dir, true);
+        }
+    }
+
+    [Fact]
     public void Weblog_WithDefaultWebId_OpensSettingsAtTheWebId()
     {
         OnUiThread(() =>

@@ -116,9 +116,8 @@ namespace MegatuneII.Library
       try
       {
         XmlSerializer xmlser = new XmlSerializer( typeof( ApplSettings ) );
-        fs = new FileStream( vFilename, FileMode.Create );
-        xmlser.Serialize( fs, Program.formMain.ApplSetting );
-        fs.Close();
+        using ( fs = new FileStream( vFilename, FileMode.Create ) )
+          xmlser.Serialize( fs, Program.formMain.ApplSetting );
       }
       catch ( Exception exc )
       {
@@ -148,10 +147,9 @@ namespace MegatuneII.Library
         try
         {
           XmlSerializer xmlser = new XmlSerializer( typeof( ApplSettings ) );
-          fs = new FileStream( vFilename, FileMode.Open );
-          XmlReader reader = XmlReader.Create( fs );
-          Program.formMain.ApplSetting = (ApplSettings) xmlser.Deserialize( reader );
-          fs.Close();
+          using ( fs = new FileStream( vFilename, FileMode.Open ) )
+          using ( XmlReader reader = XmlReader.Create( fs ) )
+            Program.formMain.ApplSetting = (ApplSettings) xmlser.Deserialize( reader );
         }
         catch ( Exception exc )
         {
