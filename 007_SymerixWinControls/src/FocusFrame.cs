@@ -38,6 +38,7 @@ namespace Symerix.WinControls
 					break;
 			}
 			gr.DrawRectangle(p, aRect);
+			p.Dispose();
 
 		}
 

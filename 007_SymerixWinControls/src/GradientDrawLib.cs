@@ -293,7 +293,9 @@ namespace Symerix.WinControls
 					}
 				}
 
-				mMemDC.DrawString(tmpText, aFont, new SolidBrush(lActiveTextColor), lChangedRect, lStringFormat);
+				using (SolidBrush lTextBrush = new SolidBrush(lActiveTextColor))
+					mMemDC.DrawString(tmpText, aFont, lTextBrush, lChangedRect, lStringFormat);
+				lStringFormat.Dispose();
 			}
 
 		}
@@ -347,6 +349,8 @@ namespace Symerix.WinControls
 				Point lStartPt = new Point(lFocusRect.Width, lFocusRect.Height);
 				mMemDC.DrawLine(lFramePenB, lStartPt.X, lStartPt.Y, lFocusRect.X, lStartPt.Y);
 				mMemDC.DrawLine(lFramePenB, lStartPt.X, lStartPt.Y, lStartPt.X, lFocusRect.Y);
+				lFramePen.Dispose();
+				lFramePenB.Dispose();
 			}
 
 			// The focus rectangle is drawn even when BorderStyle is None.

@@ -175,6 +175,30 @@ namespace MegatuneII.Tests
         }
 
         [Fact]
+        public void PlotterDrawsAPositiveCursorOffsetAboveTheMiddle()
+        {
+            Channel lChannel = new Channel(0, 100, "rpm", true, Color.Red);
+            lChannel.CursorOffset = 30;             // 145 px for 0..100: 43 px above the middle at y 98
+            Bitmap lBmp = Draw(NewPlotter(lChannel));
+            Assert.True(Count(lBmp, new Rectangle(200, 52, 180, 6), c => c.R > 150 && c.G < 120 && c.B < 120) > 20);
+        }
+
+        [Fact]
+        public void PlotterWithoutChannelsOrValuesDrawsAfterTheChannelButtonsInTimeSpanStyle()
+        {
+            Plotter lPlotter = new Plotter();
+            lPlotter.Size = new Size(400, 200);
+            lPlotter.NextChannel();
+            Assert.Equal(0, lPlotter.ActiveChannelIndex);
+            lPlotter.PreviousChannel();
+            Assert.Equal(0, lPlotter.ActiveChannelIndex);
+            lPlotter.TimeDisplayStyle = TimeAxisStyle.TimeSpan;
+            Bitmap lBmp = new Bitmap(400, 200);
+            using (Graphics g = Graphics.FromImage(lBmp)) lPlotter.Draw(g);
+            Assert.True(Count(lBmp, new Rectangle(40, 172, 360, 14), c => c.GetBrightness() < 0.4) > 10);   // the X labels
+        }
+
+        [Fact]
         public void AnalogClockDrawsTheHandsOfTheValueItIsGiven()
         {
             AnalogClock lClock = new AnalogClock();
@@ -186,6 +210,16 @@ namespace MegatuneII.Tests
             Assert.True(Count(Draw(lClock), Color.Blue, lRightOfCentre) > 5);
             lClock.Value = new DateTime(2024, 1, 1, 9, 0, 0);
             Assert.Equal(0, Count(Draw(lClock), Color.Blue, lRightOfCentre));
+        }
+
+        [Fact]
+        public void AnalogClockWithoutSecondHandTakesTheNewMinuteOnItsTimer()
+        {
+            AnalogClock lClock = new AnalogClock();
+            lClock.DrawPointerSeconds = false;
+            lClock.Value = DateTime.Now.AddMinutes(-5);
+            typeof(AnalogClock).GetMethod("timer1_Tick", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(lClock, new object[] { null, EventArgs.Empty });
+            Assert.True((DateTime.Now - lClock.Value).TotalSeconds < 5);
         }
 
         [Fact]

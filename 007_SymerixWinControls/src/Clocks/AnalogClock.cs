@@ -457,9 +457,9 @@ namespace Symerix.WinControls.Clocks
         {
             if (!m_DrawPointerSeconds)
             {
-                // With the second hand hidden, Value is refreshed only during seconds 58 and 59 of
-                // each minute, and every other tick returns without repainting.
-                if (DateTime.Now.Second < 58)
+                // With the second hand hidden, Value is refreshed only when the current minute
+                // differs from the one it shows, and every other tick returns without repainting.
+                if (DateTime.Now.Ticks / TimeSpan.TicksPerMinute == m_Value.Ticks / TimeSpan.TicksPerMinute)
                     return;
             }
             this.Value = DateTime.Now;
@@ -540,6 +540,7 @@ namespace Symerix.WinControls.Clocks
 			int x1 = (int) ( this.fCenterX + ( fLength * System.Math.Sin(fRadians) ) );
 			int y1 = (int) ( this.fCenterY - ( fLength * System.Math.Cos(fRadians) - aOffset ) );
 			e.DrawLine(pen, x0, y0, x1, y1);
+			pen.Dispose();
 		} // DrawLine
 
 		private void DoDraw(  PaintEventArgs ex )
@@ -561,6 +562,7 @@ namespace Symerix.WinControls.Clocks
 			{
 				Brush brush = new SolidBrush(m_FaceColor1);
 				drawBuffer.mMemDC.FillEllipse(brush, clockFaceRect);
+				brush.Dispose();
 			} // if
 			
 			if (this.SkinImage != null)
@@ -617,13 +619,17 @@ namespace Symerix.WinControls.Clocks
             {
                 SolidBrush dateBackBrush = new SolidBrush(m_DateBackColor);
                 drawBuffer.mMemDC.FillRectangle(dateBackBrush, rect);
+                dateBackBrush.Dispose();
             }
             if (m_DateFrameColor != Color.Transparent)
             {
                 Pen framePen = new Pen(m_DateFrameColor, 1);
                 drawBuffer.mMemDC.DrawRectangle(framePen, rect);
+                framePen.Dispose();
             }
             drawBuffer.mMemDC.DrawString(date, textFont22, dateBrush, position1, diff1, format);
+            dateBrush.Dispose();
+            textFont22.Dispose();
             }
             // calculate coordinates
             float hours = (2 * PI) * (this.m_Value.Hour + this.m_Value.Minute / 60.0f) / 12F;
@@ -644,6 +650,7 @@ namespace Symerix.WinControls.Clocks
 
 
 			// Draw the clockface after the background
+			Pen tickPen = new Pen( m_TickColor, m_TickmarkThickness );
 			for (int n=0; n<60; n++)
 			{
 				// The 5-minute ticks run inward from r/1.3 to r/1.45, and the 1-minute ticks only
@@ -651,7 +658,7 @@ namespace Symerix.WinControls.Clocks
 				// Draw5MinuteTicks is off, those positions fall through to the 1-minute branch.
 				if (m_Draw5MinuteTicks && n % 5 == 0)
 				{
-					drawBuffer.mMemDC.DrawLine(new Pen( m_TickColor, m_TickmarkThickness ), 
+					drawBuffer.mMemDC.DrawLine(tickPen, 
 						(int) ( this.fCenterX + ( this.fRadius / 1.3f * System.Math.Sin( (6 * n * PI) / 180 ) ) ),
 						(int) ( this.fCenterY - ( this.fRadius / 1.3f * System.Math.Cos( (6 * n * PI) / 180 ) ) ),
 						(int) ( this.fCenterX + ( this.fRadius / 1.45f * System.Math.Sin( (6 * n * PI) / 180 ) ) ),
@@ -662,7 +669,7 @@ namespace Symerix.WinControls.Clocks
 				{
 				    if (m_Draw1MinuteTicks)
 				    {
-				        drawBuffer.mMemDC.DrawLine(new Pen( m_TickColor, m_TickmarkThickness ), 
+				        drawBuffer.mMemDC.DrawLine(tickPen, 
 				        (int) ( this.fCenterX + ( this.fRadius / 1.3f * System.Math.Sin( (6 * n * PI) / 180 ) ) ),
 				        (int) ( this.fCenterY - ( this.fRadius / 1.3f * System.Math.Cos( (6 * n * PI) / 180 ) ) ),
 				        (int) ( this.fCenterX + ( this.fRadius / 1.35f * System.Math.Sin( (6 * n * PI) / 180 ) ) ),
@@ -684,6 +691,7 @@ namespace Symerix.WinControls.Clocks
 						format);
 				} // if
 			} // for
+			tickPen.Dispose();
 
 			// Drop shadows need to be drawn before the main pointers
 			if (m_DrawPointerShadow == true)
@@ -702,6 +710,8 @@ namespace Symerix.WinControls.Clocks
 
 			// bitblt
 			drawBuffer.DrawFromBuffer( ex.Graphics );
+			numeralBrush.Dispose();
+			format.Dispose();
 		} // DoDraw
 
 		#region Clean Up Any Resources Being Used

@@ -70,15 +70,16 @@ namespace Symerix.WinControls.Graph
             yCurOffset = (int)((float)(this.GraphArea.Height / yScale) * channel.CursorOffset);
             pntLeft = new Point();
             pntLeft.X = this.GraphArea.Left;
-            // A positive offset moves the line down, since screen Y grows downward. Example:
-            // height 200 and range -10..10 give 10 px per unit, so offset 3 puts the line at
-            // Bottom - 100 + 30.
-            pntLeft.Y = this.GraphArea.Bottom - yRef + yCurOffset;
+            // A positive offset moves the line up, as a higher value does, since screen Y grows
+            // downward. Example: height 200 and range -10..10 give 10 px per unit, so offset 3 puts
+            // the line at Bottom - 100 - 30.
+            pntLeft.Y = this.GraphArea.Bottom - yRef - yCurOffset;
             pntRight = new Point(this.GraphArea.Right, pntLeft.Y);
             pen = new Pen(channel.ChannelColor, 0.1F);
             pen.DashStyle = DashStyle.Dash;
             // Draw
             graphics.DrawLine(pen, pntLeft.X, pntLeft.Y, pntRight.X, pntRight.Y);
+            pen.Dispose();
         }
         #endregion
     }

@@ -415,17 +415,17 @@ namespace Symerix.WinControls.Graph
 						ptList.CopyTo(ptArray);
 						// Clipping cuts off line parts whose values fall outside the channel's
 						// Min/Max range at the graph border.
-						graphics.Clip = new Region(GraphArea);
+						using (Region lClip = new Region(GraphArea)) graphics.Clip = lClip;
 						// Line Plot
 						if (cNr == m_ActiveChannelIndex)
 						{
 							// draw active channel
-							graphics.DrawLines(new Pen(currentChannel.ChannelColor, 1f), ptArray);
+							using (Pen lLinePen = new Pen(currentChannel.ChannelColor, 1f)) graphics.DrawLines(lLinePen, ptArray);
 						}
 						else
 						{
 							// draw non active channel
-							graphics.DrawLines(new Pen(currentChannel.ChannelColor, 1f), ptArray);
+							using (Pen lLinePen = new Pen(currentChannel.ChannelColor, 1f)) graphics.DrawLines(lLinePen, ptArray);
 						}
 					}
 				}
@@ -611,6 +611,8 @@ namespace Symerix.WinControls.Graph
 			xTextBrush.Dispose();
 			yTextBrush.Dispose();
 			borderPen.Dispose();
+			BkgndBrush.Dispose();
+			format.Dispose();
 		}
 		
 		void DrawYAxisValues( Graphics graphics)
@@ -656,6 +658,8 @@ namespace Symerix.WinControls.Graph
 				Rectangle rotatedTextRect = new Rectangle(1, XPosition, (int)yAxisNameSize.Width, (int)yAxisNameSize.Height);
 				Win32Kernel.DrawRotatedText(graphics, ActiveChannel.YAxisName, Font, ActiveChannel.ChannelColor, rotatedTextRect,YTextAngle);
 			}
+			yTextBrush.Dispose();
+			yAxisValueStringFormat.Dispose();
 		}
 		
 		void DrawXAxisValues( Graphics graphics )
@@ -689,6 +693,8 @@ namespace Symerix.WinControls.Graph
 				float yPosition = GraphArea.Bottom + Font.Size + (labelOffsetY * 3);
 				graphics.DrawString(ActiveChannel.XAxisName, this.Font, xTextBrush, xPosition, yPosition, xAxisValueStringFormat);
 			}
+			xTextBrush.Dispose();
+			xAxisValueStringFormat.Dispose();
 		}
 		
 		/// <summary>
@@ -696,12 +702,12 @@ namespace Symerix.WinControls.Graph
 		/// </summary>
 		public void PreviousChannel()
 		{
-			// Wraps from the first channel to the last. The event is raised on every switch even
-			// though the state itself is unchanged.
+			// Wraps from the first channel to the last (stays 0 without channels). The event is
+			// raised on every switch even though the state itself is unchanged.
 			m_ActiveChannelIndex--;
 			if ( m_ActiveChannelIndex < 0 )
 			{
-				m_ActiveChannelIndex = Channels.Count - 1;
+				m_ActiveChannelIndex = Math.Max(0, Channels.Count - 1);
 			}
 			// While running no repaint is requested here.
 			if (CurrentState != PlotterState.Running)
@@ -717,7 +723,7 @@ namespace Symerix.WinControls.Graph
 		public void NextChannel()
 		{
 			m_ActiveChannelIndex++;
-			if ( m_ActiveChannelIndex == Channels.Count )
+			if ( m_ActiveChannelIndex >= Channels.Count )
 			{
 				m_ActiveChannelIndex = 0;
 			}
@@ -773,8 +779,8 @@ namespace Symerix.WinControls.Graph
 					xValue = aLogIndex.ToString();
 					break;
 				case TimeAxisStyle.TimeSpan:
-					// first logDate is the baseline for timespan
-					DateTime firstLogDate = ActiveChannel.YAxisValues.LogValues[0].LogDate;
+					// first logDate is the baseline for timespan (none before the first log: zero spans)
+					DateTime firstLogDate = ActiveChannel.YAxisValues.Count > 0 ? ActiveChannel.YAxisValues.LogValues[0].LogDate : DateTime.MinValue;
 					TimeSpan fixedDate = new TimeSpan(firstLogDate.Ticks);
 					TimeSpan timePassed;
 					if ( aLogIndex < ActiveChannel.YAxisValues.Count )
@@ -784,7 +790,7 @@ namespace Symerix.WinControls.Graph
 					}
 					else
 					{
-						DateTime logDate = ActiveChannel.YAxisValues.LogValues[0].LogDate;
+						DateTime logDate = firstLogDate;
 						timePassed = new TimeSpan(logDate.Ticks);
 					}
 					timePassed = timePassed.Subtract(fixedDate);

@@ -43,6 +43,7 @@ namespace Symerix.WinControls.Input
 			// The separator is placed relative to the spinbox height, so it moves with the
 			// display.
 			e.Graphics.DrawLine(PenForBox, 2, 6 + nmSpinbox1.Height, this.Width - 3, 6 + nmSpinbox1.Height);
+			PenForBox.Dispose();
 
 		}
 		#endregion

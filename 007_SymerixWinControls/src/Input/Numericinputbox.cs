@@ -161,6 +161,7 @@ namespace Symerix.WinControls.Input {
 			System.Drawing.Pen pen = new System.Drawing.Pen(Color.Gray,1);
 			// For the 158x66 design size the border runs from (2,2) and is 154x62 pixels.
 			e.Graphics.DrawRectangle(pen,2,2,this.Width-4,this.Height-4);
+			pen.Dispose();
 		}
 
 		#region IPopupControl Members

@@ -57,6 +57,15 @@ namespace Symerix.WinControls.Input
         {
             OnSpinCount(new EventArgs());
         }
+        protected override void Dispose(bool disposing)
+        {
+            if (disposing)
+            {
+                tim1.Dispose();
+                tim2.Dispose();
+            }
+            base.Dispose(disposing);
+        }
 
 
         internal System.Drawing.Bitmap SpinImageNormal, SpinImagePressed;
