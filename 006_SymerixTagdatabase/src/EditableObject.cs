@@ -55,24 +55,24 @@ namespace Symerix.Tagdatabase
                 System.Reflection.BindingFlags.Instance);
 
             // The capacity is only an initial size hint; the table grows as entries are added.
-            props = new Hashtable(objs.Length - 1);
-            // If a getter throws, the loop stops. The snapshot then holds only the properties read
-            // before it, and the edit still counts as begun.
-            try
+            props = new Hashtable(objs.Length);
+            // A property whose getter throws is left out of the snapshot, and the loop goes on
+            // with the next one.
+            for (int lupe = 0; lupe < objs.Length; lupe++)
             {
-                for (int lupe = 0; lupe < objs.Length; lupe++)
+                // Only properties with a public setter are recorded, because only those can be
+                // written back on CancelEdit.
+                if (objs[lupe].GetSetMethod() != null)
                 {
-                    // Only properties with a public setter are recorded, because only those can be
-                    // written back on CancelEdit.
-                    if (objs[lupe].GetSetMethod() != null)
+                    try
                     {
                         object val = objs[lupe].GetValue(this, null);
                         props.Add(objs[lupe].Name, val);
                     }
+                    catch (System.Reflection.TargetInvocationException)
+                    {
+                    }
                 }
-            }
-            catch (System.Reflection.TargetInvocationException)
-            {
             }
         }
         /// <summary>
@@ -90,12 +90,14 @@ namespace Symerix.Tagdatabase
                  System.Reflection.BindingFlags.Instance);
             for (int lupe = 0; lupe < objs.Length; lupe++)
             {
-                if (objs[lupe].GetSetMethod() != null)
+                // A property that is missing from the snapshot is left as it is.
+                if (objs[lupe].GetSetMethod() != null && props.ContainsKey(objs[lupe].Name))
                 {
-                    // A property that is missing from the snapshot reads as null from the
-                    // Hashtable and is set to null.
+                    // Only a changed value is written back, because several properties may show
+                    // one stored value and a lossy one would overwrite it (a TagElement's PlcValue*).
                     object val = props[objs[lupe].Name];
-                    objs[lupe].SetValue(this, val,null);
+                    if (!object.Equals(objs[lupe].GetValue(this, null), val))
+                        objs[lupe].SetValue(this, val,null);
                 }
             }
             // Dropping the snapshot ends the edit, so the next BeginEdit takes a fresh one.

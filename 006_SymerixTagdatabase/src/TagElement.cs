@@ -44,7 +44,8 @@ namespace Symerix.Tagdatabase
 
         /// <summary>
         /// The buffer is reallocated from the copied type and count, then filled with the source
-        /// bytes. ReferenceCount is not copied and starts at zero.
+        /// bytes; an element whose type is unset has no buffer to copy. ReferenceCount is not
+        /// copied and starts at zero.
         /// </summary>
         public TagElement(TagElement aCopy)
         {
@@ -59,7 +60,8 @@ namespace Symerix.Tagdatabase
             m_SwapBytes = aCopy.m_SwapBytes;
 
             AllocateBuffer();
-            Buffer.BlockCopy(aCopy.values, 0, values, 0, values.Length);
+            if (aCopy.values != null)
+                Buffer.BlockCopy(aCopy.values, 0, values, 0, values.Length);
         }
         #endregion
 
@@ -138,8 +140,8 @@ namespace Symerix.Tagdatabase
         }
 
         /// <summary>
-        /// Tag and Address go through their setters, so a negative address throws before the type
-        /// is changed.
+        /// Tag, Address and NumberOfArrayValues go through their setters, so a negative address
+        /// throws before the type is changed, and the buffer is sized for all the values.
         /// </summary>
         public void InitElement(string aTag, int aAddress, int aNumOfValues, TypeCode aPlcValueType)
         {
@@ -148,7 +150,7 @@ namespace Symerix.Tagdatabase
             m_Comment = string.Empty;
             Address = aAddress;
             ValueType = aPlcValueType;
-            m_NumberOfArrayValues = aNumOfValues;
+            NumberOfArrayValues = aNumOfValues;
         }
 
         /// <summary>
@@ -316,7 +318,10 @@ namespace Symerix.Tagdatabase
             {
                 try
                 {
-                    BitArray ba = new BitArray(values[aIndex]);
+                    // The bits of the value at aIndex, bit 0 the lowest bit of its first byte.
+                    byte[] valueBytes = new byte[GetValueTypeSize()];
+                    Buffer.BlockCopy(values, aIndex * valueBytes.Length, valueBytes, 0, valueBytes.Length);
+                    BitArray ba = new BitArray(valueBytes);
                     aValue = ba.Get(aFlag);
                 }
                 catch (ArgumentNullException) { throw ; }

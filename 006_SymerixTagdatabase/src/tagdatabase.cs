@@ -220,9 +220,9 @@ namespace Symerix.Tagdatabase
                     int elemLen = aPlc.GetNumOfPlcAddresses(tag.ValueType) * tag.NumberOfArrayValues;
 
                     // This handles the case where we've added a new object, with the same address as the tag
-                    // Think overlapping tags... EG: movetags
+                    // Think overlapping tags... EG: movetags. Only its part past the block's end is added.
                     if (tag.Address <= (aStart + aAntal) - 1)
-                        elemLen = 0;
+                        elemLen = Math.Max(0, tag.Address + elemLen - (aStart + aAntal));
 
                     if ((aAntal + elemLen) <= PlcReadWriteBlockSize)
                         {
@@ -340,10 +340,8 @@ namespace Symerix.Tagdatabase
                         // For write operations, if the new tag is actually ON top of the previous one, we can't just
                         // overwrite the tags value. Therefore we need to handle this...
                         // Movetags would overwrite the Size value... 
-                        if (tag.Address == aStart) // The new tag is replacing the old...
-                            {
-                            elemLen = 0;
-                            }
+                        // Only the part of the new tag past the block's end lengthens the block.
+                        elemLen = Math.Max(0, tag.Address + elemLen - (aStart + aAntal));
                         if ((aAntal + elemLen) <= PlcReadWriteBlockSize)
                             {
                             if (tag.Address <= (aAntal + aStart))

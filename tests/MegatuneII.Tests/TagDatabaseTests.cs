@@ -93,6 +93,71 @@ namespace MegatuneII.Tests
         }
 
         [Fact]
+        public void BlockBuilding_TagStartingInsideABlock_CoversItsAddressesOnly()
+        {
+            var ms2 = new MegaSquirt2Settings();
+            var db = new TagDatabase { PlcReadWriteBlockSize = ms2.PlcReadWriteBlockSize };
+            int[] addr = { 100000, 100001, 100010, 100012 };
+            TypeCode[] type = { TypeCode.UInt16, TypeCode.Int32, TypeCode.Int32, TypeCode.UInt16 };
+            var tags = new TagList(4);
+            for (int i = 0; i < addr.Length; i++)
+            {
+                var t = new TagElement();
+                t.InitElement("t" + i, addr[i], 1, type[i]);
+                tags.Add(t);
+            }
+            var read = new List<PlcStruc2>();
+            var write = new List<PlcStruc2>();
+            db.PlcStrucReadFromTagList(tags, read, ms2);
+            db.PlcStrucWriteFromTagList(tags, write, ms2);
+            // t1 runs past t0's end; t3 lies inside t2.
+            Assert.Equal(new[] { "100000:5", "100010:4" }, read.Select(b => b.address + ":" + b.antalRegisters));
+            Assert.Equal(new[] { "100000:5", "100010:4" }, write.Select(b => b.address + ":" + b.antalRegisters));
+        }
+
+        [Fact]
+        public void TagElement_ArrayValues_FlagBits_CopyOfUntyped()
+        {
+            var t = new TagElement();
+            t.InitElement("arr", 100, 3, TypeCode.UInt16);
+            Assert.True(t.SetValue(2, (ushort)0x0408));
+            bool bit = false;
+            Assert.True(t.GetValue(2, 3, ref bit) && bit);
+            Assert.True(t.GetValue(2, 4, ref bit) && !bit);
+            Assert.True(t.GetValue(2, 10, ref bit) && bit);
+            ushort v = 0;
+            Assert.True(new TagElement(t).GetValue(2, ref v));
+            Assert.Equal(0x0408, v);
+            Assert.Equal("x", new TagElement(new TagElement { Tag = "x" }).Tag);
+        }
+
+        class Edited : EditableObject
+        {
+            public string A { get; set; }
+            public int B { get { throw new InvalidOperationException(); } set { A = "B"; } }
+            public string C { get; set; }
+        }
+
+        [Fact]
+        public void EditableObject_CancelEdit_SkipsAThrowingGetter_KeepsATagsValue()
+        {
+            var e = new Edited { A = "a", C = "c" };
+            e.BeginEdit();
+            e.A = e.C = "changed";
+            e.CancelEdit();
+            Assert.Equal("a", e.A);
+            Assert.Equal("c", e.C);
+            var t = new TagElement();
+            t.InitElement("t", 100, 1, TypeCode.Int32);
+            t.PlcValueInt32 = 513;
+            t.BeginEdit();
+            t.Address = 5;
+            t.CancelEdit();
+            Assert.Equal(100, t.Address);
+            Assert.Equal(513, t.PlcValueInt32);
+        }
+
+        [Fact]
         public void Polling_BringsCurrentValues_UntilRemovedAndDisconnected()
         {
             var plc = Online();
