@@ -137,10 +137,14 @@ namespace Symerix.PlcDrivers
     {
       if (!IsDisposed)
       {
-        // Only the references are dropped, and the finalizer path changes nothing. Closing the
-        // link is left to ClosePort.
+        // An open link is closed through ClosePort before the references are dropped; the
+        // finalizer path changes nothing.
         if (aDoDispose)
         {
+          if (IsPortOpen)
+          {
+            ClosePort();
+          }
           tcp = null;
           netStream = null; 
           serial = null;
@@ -689,6 +693,10 @@ namespace Symerix.PlcDrivers
           this.AdjustTimeout = (this.Settings.TCP.AutoAdjustTimeout);
         }
       }
+      else
+      {
+        this.OneCharSerialTimeout = savedTimeout;
+      }
       IsOnline = result;
       Logger.Add("Init PLC communication {0}...", result ? "Succes" : "Failed");
       return result;
@@ -835,8 +843,12 @@ namespace Symerix.PlcDrivers
         if (serial != null && count > 0)
         {
           this.Logger.Add("Clearing receive buffer={0}",count); // Dirty buffer ClearIoBufferRaw
-          // This reads exactly the counted bytes into RXbuf; ReadData clears RXbuf afterwards.
-          serial.Read(RXbuf,0,count);
+          // This reads the counted bytes into RXbuf, at most one buffer at a time; ReadData clears
+          // RXbuf afterwards.
+          while (count > 0)
+          {
+            count -= serial.Read(RXbuf, 0, Math.Min(count, RXbuf.Length));
+          }
         }
         if (tcp != null && count >0)
         {
@@ -1373,9 +1385,9 @@ namespace Symerix.PlcDrivers
       sb.Append(aLen);
       sb.Append("  ");
 
-      // The option is compared for equality, not as bit flags. Only a value of exactly DumpAscii
-      // or DumpBinary prints, so 0x21 (ErrorLogging plus DumpAscii) or 0x60 logs nothing.
-      if (aOption == DumpFlags.DumpAscii)
+      // The option is tested as bit flags, so 0x21 (ErrorLogging plus DumpAscii) prints the ascii
+      // dump and 0x60 prints both.
+      if ((aOption & DumpFlags.DumpAscii) != 0)
       {
         Encoding ascii = Encoding.ASCII;
 
@@ -1391,7 +1403,7 @@ namespace Symerix.PlcDrivers
         Logger.Add(sb.ToString());
       }
 
-      if (aOption == DumpFlags.DumpBinary)
+      if ((aOption & DumpFlags.DumpBinary) != 0)
       {
         StringBuilder sbGetBinary = new StringBuilder();
         for (int i = 0; i < aLen; i++)

@@ -575,10 +575,12 @@ namespace Symerix.PlcDrivers
       }
       
       // A new driver is created only when the requested name differs from the driver named by the
-      // current settings. Otherwise the existing driver and its port are kept and only the
-      // settings are reloaded.
+      // current settings; the old one goes offline, closes its port and stops logging to us.
+      // Otherwise the existing driver and its port are kept and only the settings are reloaded.
       if (String.Compare(GetDriverNameFromSetting(Settings), aDriverName) != 0)
       {
+        ClosePort();
+        m_Plc.Logger.evMessageLoggedEvent -= evErrorMsgLogged;
         m_Plc = CreatePlcDriver(aDriverName);
         m_Plc.Logger.evMessageLoggedEvent += 
           new EventHandler<MessageLogger.MessageLoggedEventArgs>(evErrorMsgLogged);
@@ -914,13 +916,18 @@ namespace Symerix.PlcDrivers
             plcString1.address = address1;
             plcString1.antalRegisters = (ushort)MAX_REG_TRANS_MINUS;
             // Each full chunk moves the PLC address forward by registers and the buffer offset
-            // forward by bytes. A failed chunk is skipped without copying and the loop goes on.
+            // forward by bytes. A failed chunk clears the destination buffer and ends the read.
             for (int i = 0; i < antalGr; i++)
             {
               canProceed = m_Plc.ReadData(plcString1);
               if (canProceed)
               {
                 Buffer.BlockCopy(plcString1.b, 0, aData2.b, writeOffset, MAX_BYTE_TRANS);
+              }
+              else
+              {
+                aData2.ClearBuffer();
+                return false;
               }
 
               plcString1.address += (ushort)MAX_REG_TRANS_MINUS;
@@ -1088,15 +1095,14 @@ namespace Symerix.PlcDrivers
       // The same PlcStruc is reused for every chunk. Only its address and buffer contents change
       // between transfers.
       PlcStruc plc1 = new PlcStruc(aCmd, address1, (ushort)addOn);
-      // A failed chunk stops the loop. The tail transfer below still runs, and its result becomes
-      // the return value.
+      // A failed chunk ends the write with false; the tail transfer below is not sent.
       for (int i = 0; i < antalGr; i++)
       {
         Buffer.BlockCopy(aData2.b, readOffset, plc1.b, 0, MAX_BYTE_TRANS);
         canProceed = m_Plc.ReadData(plc1);
         if (!canProceed)
         {
-          break;
+          return false;
         }
 
         plc1.address += (ushort)MAX_REG_TRANS_MINUS;

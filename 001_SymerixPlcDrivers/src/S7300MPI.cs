@@ -118,9 +118,9 @@ namespace Symerix.PlcDrivers
             return false;
         }
         /// <summary>
-        /// Returns 0 when the frame was accepted and -1 when no DLE came. On a missing DLE it first
-        /// waits once more, then resends the frame, and as a last step restarts the whole STX
-        /// handshake and sends again.
+        /// Returns 0 when the frame was accepted and -1 when the STX could not be sent or no DLE
+        /// came. On a missing DLE it first waits once more, then resends the frame, and as a last
+        /// step restarts the whole STX handshake and sends again.
         /// </summary>
         internal int SendDialog2(int aSize)
         {
@@ -173,6 +173,10 @@ namespace Symerix.PlcDrivers
                         else LOG("*** got DLE after resend(3) {0}", c);
                     }
                 }
+            }
+            else
+            {
+                return -1;
             }
             return 0;
         }
@@ -615,7 +619,7 @@ namespace Symerix.PlcDrivers
                     return (true);
                 }
 
-                if (0 != Memcmp(Response1, Buf, Response1.Length / 2))
+                if (0 == Memcmp(Response1, Buf, Response1.Length / 2))
                 {
                     LOG("MPI 1 initAdapter() success.");
                     return true;
@@ -860,8 +864,8 @@ namespace Symerix.PlcDrivers
             catch (PlcDriverException)
 
             {
-                // On a driver exception, r holds whatever the last step had set.
-                return r;
+                // A driver exception fails the connect, whatever the last step had set in r.
+                return false;
 
             }
 

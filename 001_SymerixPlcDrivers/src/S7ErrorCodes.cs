@@ -93,6 +93,8 @@ namespace Symerix.PlcDrivers
 					return "Timeout when waiting for PLC response";
 				case -1026:
 					return "Exception when reading/writing to hardware";
+				case -2048: // ChecksumError
+					return "ISO checksum error";
 				// These codes exceed 0x7FFF, so callers must pass them as unsigned or int values.
 				case 0x8000:
 					return "function already occupied.";

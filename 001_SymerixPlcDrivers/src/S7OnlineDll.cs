@@ -162,7 +162,8 @@ namespace Symerix.PlcDrivers
 		{
 			int errorCode = SendMessageS7online(ref aPDU);
 			AnswLen = 0;
-			errorCode = GetResponseS7online();
+			if (errorCode == 0)
+				errorCode = GetResponseS7online();
 			return errorCode;
 		}
 		#endregion
@@ -403,10 +404,11 @@ namespace Symerix.PlcDrivers
 		public override bool InitAdapterMPI_Override_And_PPI()
 		{
 			// PDU start offsets of 80 in both directions line the PDU up with the payload field
-			// after the header.
+			// after the header. The PDU length asked for is the 480 bytes that the receive block
+			// asks for, which the 520-byte payload holds.
 			NextConnection = 20;
 
-			MaxPDUlength = 1920;
+			MaxPDUlength = 480;
 			ConnectionNumber = NextConnection;
 			PDUnumber = 0xfffe;
 			MessageNumber = 0;

@@ -1,5 +1,8 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
+using System.Net;
+using System.Net.Sockets;
 using System.Text;
 using EcuStandIn;
 using Symerix.PlcDrivers;
@@ -265,6 +268,31 @@ namespace MegatuneII.Tests
       Assert.False(refused.OpenPort(DriverDef.LineMode.Tcp));
       Assert.False(refused.GoOnline());
       Assert.False(refused.ReadData(new PlcStruc2(100000, 2)));
+    }
+
+    [Fact]
+    public void SwitchingOrDisposingADriver_ClosesItsPort()
+    {
+      TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
+      listener.Start();
+      int port = ((IPEndPoint)listener.LocalEndpoint).Port;
+      DriverManager dm = Load("MegaSquirt2", port);
+      List<string> log = new List<string>();
+      dm.evErrorMessageEvent += (s, e) => log.Add(e.Msg);
+      Assert.True(dm.OpenPort(DriverDef.LineMode.Tcp));
+      MegaSquirt2 driver = new MegaSquirt2();
+      Assert.True(driver.OpenPort("127.0.0.1", port));
+      using (TcpClient ofManager = listener.AcceptTcpClient())
+      using (TcpClient ofDriver = listener.AcceptTcpClient())
+      {
+        dm.LoadDriver("VEMS");
+        Assert.Contains(log, m => m.StartsWith("Closing 127.0.0.1"));
+        driver.Dispose();
+        // A closed socket shows its peer the end of the stream: readable with nothing to read.
+        Assert.True(ofManager.Client.Poll(0, SelectMode.SelectRead) && ofManager.Available == 0);
+        Assert.True(ofDriver.Client.Poll(0, SelectMode.SelectRead) && ofDriver.Available == 0);
+      }
+      listener.Stop();
     }
 
     [Fact]

@@ -94,6 +94,22 @@ namespace MegatuneII.Tests
             plc.Stop();
         }
 
+        [Fact]
+        public void ModbusRtu_StringWrite_RejectedChunkFailsTheWrite()
+        {
+            PlcServer plc = Server(PlcServer.Dialect.ModbusRtu);
+            DriverManager dm = Online("Modbus RTU", plc.Port);
+
+            // 110 words go as 108 and a tail of 2. The PLC rejects the 108 that run past its last
+            // register; the write fails and the tail does not go out in their place.
+            PlcStruc2 s = new PlcStruc2(300000 + PlcServer.Words - 50, 110);
+            s.b[0] = 0x11;
+            Assert.False(dm.WriteData(s));
+            Assert.Equal(0, plc.Memory[2 * (PlcServer.Words - 50)]);
+            dm.ClosePort();
+            plc.Stop();
+        }
+
         [Theory]
         [InlineData(true)]
         [InlineData(false)]
