@@ -189,19 +189,18 @@ namespace Symerix.PlcControls
 					break;
 				}
 
-				// cursor up or left
+				// cursor up or left: the focus moved on key down, and this key up comes to the
+				// control that took it, so moving it again would skip a control
 				case Keys.Left:
 				case Keys.Up:
 				{
-					e.Handled						= FocusControl( this, false );
 					break;
 				}
 
-				// cursor down or right
+				// cursor down or right: as above
 				case Keys.Right:
 				case Keys.Down:
 				{
-					e.Handled						= FocusControl( this, true );
 					break;
 				}
 

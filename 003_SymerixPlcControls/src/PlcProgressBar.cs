@@ -64,9 +64,9 @@ namespace Symerix.PlcControls
         protected override void OnResize(EventArgs e)
         {
             // The back buffer must match the client size, because DrawBar paints into it and
-            // copies it to the screen. A client width or height of 0 makes the Bitmap constructor
-            // throw.
-            DoubleBufferImage = new Bitmap(ClientSize.Width, ClientSize.Height);
+            // copies it to the screen. It is dropped here and made at the next paint, since a
+            // client width or height of 0 (a minimised form) makes the Bitmap constructor throw.
+            DoubleBufferImage = null;
             base.OnResize(e);
         }
 

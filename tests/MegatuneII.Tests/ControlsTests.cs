@@ -204,6 +204,34 @@ namespace MegatuneII.Tests
         }
 
         [Fact]
+        public void PlcProgressBarTakesAZeroHeightAndDrawsAgainAfterIt()
+        {
+            PlcProgressBar lBar = new PlcProgressBar();
+            lBar.ErrorColor = Color.Red;
+            lBar.ValueFormatting = true;
+            lBar.Text = "{0:0} rpm";
+            lBar.Value = 150;
+            lBar.Height = 0;                          // as in a minimised form
+            lBar.Height = 24;
+            Assert.True(Count(Draw(lBar), Color.Red, new Rectangle(0, 0, 230, 24)) > 10);
+        }
+
+        [Fact]
+        public void PlcKeyboardControlsMoveTheFocusOneControlForEachArrowKey()
+        {
+            Form lForm = new Form();
+            PlcCheckBox[] lBoxes = { new PlcCheckBox(), new PlcCheckBox(), new PlcCheckBox() };
+            lForm.Controls.AddRange(lBoxes);
+            lForm.Show();
+            lBoxes[0].Focus();
+            Application.DoEvents();
+            foreach (string lMethod in new[] { "OnKeyDown", "OnKeyUp" })
+                Raise(lForm.ActiveControl, lMethod, new KeyEventArgs(Keys.Right));
+            Assert.True(lBoxes[1].Focused);
+            lForm.Dispose();
+        }
+
+        [Fact]
         public void FormComPortSetupGivesBackThePortDataItWasGiven()
         {
             DriverSetting lIn = new SimulatorSettings();
@@ -228,6 +256,27 @@ namespace MegatuneII.Tests
         }
 
         [Fact]
+        public void UISerialSetupTakesAStoredPortThatIsNotListed()
+        {
+            DriverSetting lIn = new SimulatorSettings();
+            lIn.Serial.Port = 35;                     // COM1 to COM29 are listed
+            UISerialSetup lSerial = new UISerialSetup();
+            lSerial.SetData(lIn);
+            DriverSetting lOut = new SimulatorSettings();
+            Assert.True(lSerial.GetData(lOut));
+            Assert.Equal(1, lOut.Serial.Port);
+        }
+
+        [Fact]
+        public void UILanSetupLetsBackspaceEraseInThePortField()
+        {
+            UILanSetup lLan = new UILanSetup();
+            KeyPressEventArgs lKey = new KeyPressEventArgs('\b');
+            Raise(lLan.edIpPort, "OnKeyPress", lKey);
+            Assert.False(lKey.Handled);
+        }
+
+        [Fact]
         public void IpAddressBoxMovesToTheNextFieldOnADotWhenItsOwnFieldIsValid()
         {
             Form lForm = new Form();
@@ -241,6 +290,34 @@ namespace MegatuneII.Tests
             lSecond.Select(1, 0);
             Raise(lSecond, "OnKeyPress", new KeyPressEventArgs('.'));
             Assert.True(lIp.IpBoxes[2].Focused);
+            lForm.Dispose();
+        }
+
+        [Theory]
+        [InlineData("52", '1', false)]               // 152 is in range
+        [InlineData("25", '3', true)]                // 325 is not
+        public void IpAddressBoxChecksAThirdDigitWhereTheCaretIs(string aField, char aDigit, bool aRefused)
+        {
+            Form lForm = new Form();
+            IpAddressBox lIp = new IpAddressBox();
+            lForm.Controls.Add(lIp);
+            lForm.Show();
+            TextBox lFirst = lIp.IpBoxes[0];
+            lFirst.Text = aField;
+            lFirst.Focus();
+            Application.DoEvents();
+            lFirst.Select(0, 0);
+            System.Windows.Forms.Timer lCloser = new System.Windows.Forms.Timer { Interval = 100 };
+            lCloser.Tick += delegate                  // closes the out-of-range message
+            {
+                foreach (Form f in Application.OpenForms)
+                    if (f.Modal) { f.Close(); return; }
+            };
+            lCloser.Start();
+            KeyPressEventArgs lKey = new KeyPressEventArgs(aDigit);
+            Raise(lFirst, "OnKeyPress", lKey);
+            lCloser.Dispose();
+            Assert.Equal(aRefused, lKey.Handled);
             lForm.Dispose();
         }
 

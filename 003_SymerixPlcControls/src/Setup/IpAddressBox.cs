@@ -219,9 +219,10 @@ namespace Symerix.PlcControls.Setup
                 else
                 {
                     // With two characters present, the typed digit would make three, so the
-                    // combined value is checked. For example, "25" plus "6" gives 256, which is
-                    // rejected and the field selected. "25" plus "5" passes and focus moves to the
-                    // next field.
+                    // combined value is checked, with the digit where the caret is. For example,
+                    // "25" plus "6" gives 256, which is rejected and the field selected. "25" plus
+                    // "5" passes and focus moves to the next field; "52" with "1" typed at the
+                    // start gives 152, which passes too.
                     if (IpBoxes[thisBoxIndex].SelectionLength != IpBoxes[thisBoxIndex].Text.Length)
                     {
                         if (IpBoxes[thisBoxIndex].Text.Length == 2)
@@ -232,7 +233,7 @@ namespace Symerix.PlcControls.Setup
                                 return;
                             }
 
-                            if (!IsValid(IpBoxes[thisBoxIndex].Text + e.KeyChar.ToString()))
+                            if (!IsValid(IpBoxes[thisBoxIndex].Text.Remove(IpBoxes[thisBoxIndex].SelectionStart, IpBoxes[thisBoxIndex].SelectionLength).Insert(IpBoxes[thisBoxIndex].SelectionStart, e.KeyChar.ToString())))
                             {
                                 IpBoxes[thisBoxIndex].SelectAll();
                                 e.Handled = true;

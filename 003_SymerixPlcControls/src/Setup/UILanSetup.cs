@@ -47,8 +47,9 @@ namespace Symerix.PlcControls.Setup
 
     void Ed_IpField_KeyPress(object sender, KeyPressEventArgs e)
     {
-      // Rejects every non-digit key; only typing is filtered, so GetData still guards the parse.
-      if (!Char.IsDigit(e.KeyChar))
+      // Rejects every non-digit key but backspace (code 8); only typing is filtered, so GetData
+      // still guards the parse.
+      if (!Char.IsDigit(e.KeyChar) && e.KeyChar != 8)
         e.Handled = true;
     }
 

@@ -218,9 +218,9 @@ namespace Symerix.PlcControls.Setup
 
     public void SetData(PlcDrivers.DriverSetting aData)
     {
-      // Inverse of GetData: Port 1 selects index 0, and Port 0 gives -1, which the next check
-      // turns into COM1.
-      coSerialPort.SelectedIndex = aData.Serial.Port - 1;
+      // Inverse of GetData: Port 1 selects index 0. Port 0, and a port past the listed ones,
+      // give -1, which the next check turns into COM1.
+      coSerialPort.SelectedIndex = aData.Serial.Port <= coSerialPort.Items.Count ? aData.Serial.Port - 1 : -1;
 
       if (coSerialPort.SelectedIndex < 0)
         coSerialPort.SelectedIndex = 0;
