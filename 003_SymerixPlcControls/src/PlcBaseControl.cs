@@ -110,6 +110,8 @@ namespace Symerix.PlcControls
 				Point rb				= new Point( aRect.Width, aRect.Height );
 				aGr.DrawLine( dkPen, rb.X, rb.Y, aRect.X, rb.Y );
 				aGr.DrawLine( dkPen, rb.X, rb.Y, rb.X, aRect.Y );
+				ltPen.Dispose();
+				dkPen.Dispose();
 			}
 		}
 

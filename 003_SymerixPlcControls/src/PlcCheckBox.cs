@@ -201,11 +201,13 @@ namespace Symerix.PlcControls
 
 			EasyGradientFill.Fill(e.Graphics,checkFrame,Color.LightGray,Color.White,EasyGradientFill.FillDirection.TopToBottom) ;
 			e.Graphics.DrawRectangle(pen,checkFrame) ;
+			pen.Dispose();
 
 			if (Checked)
 			{ 
 				Brush redBrush = new SolidBrush(Color.Red);
 				e.Graphics.FillPolygon(redBrush,this.CheckMarkPoints) ;
+				redBrush.Dispose();
 			}
 			string text = this.Text ;
 			Color foreColor = this.ForeColor ;
@@ -218,7 +220,8 @@ namespace Symerix.PlcControls
 				// 16, Right is 20 and the text starts at x = 24.
 				clientRectangle.Offset(checkFrame.Right + checkMargin , 0);
 				clientRectangle.Width = clientRectangle.Width - checkFrame.Right ;
-                e.Graphics.DrawString(text, base.Font, new SolidBrush(foreColor), clientRectangle, format);
+                using (Brush textBrush = new SolidBrush(foreColor))
+                    e.Graphics.DrawString(text, base.Font, textBrush, clientRectangle, format);
 			}
 			if (this.m_BorderStyle != BorderStyle.None)
 			{

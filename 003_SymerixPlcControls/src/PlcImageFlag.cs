@@ -271,7 +271,8 @@ namespace Symerix.PlcControls
 				{
 					StringFormat format = GradientDrawLib.GetStringFormat(m_TextAlign);
 					Rectangle textRect = this.ClientRectangle;
-					e.Graphics.DrawString(myText, this.Font, new SolidBrush(myTextColor), textRect, format);
+					using (SolidBrush textBrush = new SolidBrush(myTextColor))
+						e.Graphics.DrawString(myText, this.Font, textBrush, textRect, format);
 				}
 			}
 			if(m_BorderStyle != BorderStyle.None)

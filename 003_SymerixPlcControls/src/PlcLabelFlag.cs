@@ -234,7 +234,8 @@ namespace Symerix.PlcControls
 					||
 				Checked && m_InVisibility == InVisibilityState.FlagOn )
 			{
-				e.Graphics.FillRectangle		(  new	SolidBrush( this.BackColor ), this.ClientRectangle ); 
+				using( SolidBrush backBrush		= new SolidBrush( this.BackColor ) )
+					e.Graphics.FillRectangle	(  backBrush, this.ClientRectangle ); 
 				// In the designer a hidden control still gets a frame so it can be found and
 				// selected.
 				if( this.Site != null && this.Site.DesignMode )

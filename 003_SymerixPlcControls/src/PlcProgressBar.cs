@@ -362,8 +362,10 @@ namespace Symerix.PlcControls
             }
 
             Color tmpColor = this.BackColor;
-            im.FillRectangle(new SolidBrush(tmpColor), Section);
-            im.DrawRectangle(new Pen(tmpColor), Section);
+            using (SolidBrush lBrush = new SolidBrush(tmpColor))
+                im.FillRectangle(lBrush, Section);
+            using (Pen lPen = new Pen(tmpColor))
+                im.DrawRectangle(lPen, Section);
 
             //String Format
             Color ActualTextColor = this.ForeColor;
@@ -402,7 +404,8 @@ namespace Symerix.PlcControls
                     RefExtr.Offset(0, (int)(Section.Height - gr.MeasureString(strOutput, Font).Height) / 2);
                 }
 
-                im.DrawString(strOutput, Font, new SolidBrush(ActualTextColor), RefExtr, Fmt);
+                using (SolidBrush lBrush = new SolidBrush(ActualTextColor))
+                    im.DrawString(strOutput, Font, lBrush, RefExtr, Fmt);
             }
 
             // The border is drawn last so that it stays on top of the bar and the text.
