@@ -64,9 +64,9 @@ namespace Symerix.PlcControls
         protected override void OnResize(EventArgs e)
         {
             // The back buffer must match the client size, because DrawBar paints into it and
-            // copies it to the screen. A client width or height of 0 makes the Bitmap constructor
-            // throw.
-            DoubleBufferImage = new Bitmap(ClientSize.Width, ClientSize.Height);
+            // copies it to the screen. It is dropped here and made at the next paint, since a
+            // client width or height of 0 (a minimised form) makes the Bitmap constructor throw.
+            DoubleBufferImage = null;
             base.OnResize(e);
         }
 
@@ -362,8 +362,10 @@ namespace Symerix.PlcControls
             }
 
             Color tmpColor = this.BackColor;
-            im.FillRectangle(new SolidBrush(tmpColor), Section);
-            im.DrawRectangle(new Pen(tmpColor), Section);
+            using (SolidBrush lBrush = new SolidBrush(tmpColor))
+                im.FillRectangle(lBrush, Section);
+            using (Pen lPen = new Pen(tmpColor))
+                im.DrawRectangle(lPen, Section);
 
             //String Format
             Color ActualTextColor = this.ForeColor;
@@ -402,7 +404,8 @@ namespace Symerix.PlcControls
                     RefExtr.Offset(0, (int)(Section.Height - gr.MeasureString(strOutput, Font).Height) / 2);
                 }
 
-                im.DrawString(strOutput, Font, new SolidBrush(ActualTextColor), RefExtr, Fmt);
+                using (SolidBrush lBrush = new SolidBrush(ActualTextColor))
+                    im.DrawString(strOutput, Font, lBrush, RefExtr, Fmt);
             }
 
             // The border is drawn last so that it stays on top of the bar and the text.
