@@ -80,7 +80,7 @@ namespace Symerix.WinControls
 
 		public void SetSize(Size aSize)
 		{
-			if (!aSize.IsEmpty)
+			if (aSize.Width > 0 && aSize.Height > 0)
 			{
 				DoubleBufferImage = new Bitmap(aSize.Width, aSize.Height, mPx);
 			}

@@ -250,11 +250,13 @@ namespace MegatuneII.Tests
             Assert.True(Count(Draw(lBar), Color.Red, new Rectangle(0, 0, 230, 24)) > 10);
         }
 
-        [Fact]
-        public void PlcKeyboardControlsMoveTheFocusOneControlForEachArrowKey()
+        [Theory]
+        [InlineData(typeof(PlcCheckBox))]
+        [InlineData(typeof(TextButton))]
+        public void PlcKeyboardControlsMoveTheFocusOneControlForEachArrowKey(Type aType)
         {
             Form lForm = new Form();
-            PlcCheckBox[] lBoxes = { new PlcCheckBox(), new PlcCheckBox(), new PlcCheckBox() };
+            Control[] lBoxes = { (Control)Activator.CreateInstance(aType), (Control)Activator.CreateInstance(aType), (Control)Activator.CreateInstance(aType) };
             lForm.Controls.AddRange(lBoxes);
             lForm.Show();
             lBoxes[0].Focus();
