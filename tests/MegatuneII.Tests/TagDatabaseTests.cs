@@ -163,6 +163,19 @@ namespace MegatuneII.Tests
         }
 
         [Fact]
+        public void RecipeManager_CompareWithADestinationLackingATag_ReportsDestIsNull()
+        {
+            var src = new RecipeManager();
+            src.Add(new List<string> { "rpm", "afr" });
+            var dest = new RecipeManager();
+            dest.Add(new List<string> { "rpm", "pct" });
+            var errs = new List<RecipeManager.RecipeCompareResult>();
+            Assert.False(src.CompareEquality(dest, ref errs));
+            Assert.Equal(RecipeManager.RecipeCompareResult.ErrorCode.DestIsNull, errs.Single().Error);
+            Assert.Equal("afr", errs[0].Element1.Tag);
+        }
+
+        [Fact]
         public void RecipeManager_AddFlagTag_StoresItsBit()
         {
             var plc = Online();
@@ -197,6 +210,33 @@ namespace MegatuneII.Tests
             Assert.Equal("55", box.Text);
             Assert.True(check.Checked);
             Assert.Equal(55, bar.Value);
+        }
+
+        // Values that do not fit a 16-bit integer, fractions and values outside the control's
+        // range are shown, and the controls after them are still refreshed.
+        [Fact]
+        public void DesignTags_Refresh_FractionsAndOutOfRangeValues()
+        {
+            var plc = new PlcManager();
+            Assert.True(plc.LoadTagDatabase(DbPath));
+            var big = new NumericUpDown { Maximum = 100000 }; var frac = new NumericUpDown { DecimalPlaces = 1 };
+            var fracBar = new ProgressBar(); var fullBar = new ProgressBar(); var label = new Label();
+            var dt = new DesignTags();
+            dt.Add(big, "rpm");
+            dt.Add(frac, "afr");
+            dt.Add(fracBar, "afr");
+            dt.Add(fullBar, "rpm");
+            dt.Add(label, "pct");
+            dt.AssignControls(plc);
+            plc.FindTagElement("rpm").PlcValue = "40000";
+            plc.FindTagElement("afr").PlcValue = "12.6";
+            plc.FindTagElement("pct").PlcValue = "55";
+            dt.Refresh();
+            Assert.Equal(40000m, big.Value);
+            Assert.Equal(12.6m, frac.Value);
+            Assert.Equal(13, fracBar.Value);
+            Assert.Equal(100, fullBar.Value);
+            Assert.Equal("55", label.Text);
         }
 
         // Going offline (then DisconnectPlc, as FormMain does) while a foreground call has polling
@@ -237,6 +277,48 @@ namespace MegatuneII.Tests
             Assert.True(ended);
             Assert.True(plc.ConnectPlc(DriverDef.LineMode.Tcp));
             Assert.True(plc.GoOnline());
+            plc.DisconnectPlc();
+        }
+
+        // A connection that never went online is closed again, and reads the database meanwhile.
+        [Fact]
+        public void ConnectThenDisconnect_WithoutGoingOnline_Ends()
+        {
+            var plc = new PlcManager();
+            Assert.True(plc.LoadTagDatabase(DbPath));
+            Assert.True(plc.ConnectPlc(DriverDef.LineMode.Tcp));
+            TagElement t = null;
+            Assert.True(Task.Run(() => plc.ReadRecipe("rpm", false, out t)).Wait(5000));
+            Assert.True(Task.Run(() => plc.DisconnectPlc()).Wait(5000));
+            Assert.False(plc.IsPortOpen);
+        }
+
+        // A read that ends while a write holds the pause leaves polling paused until the write
+        // ends; polling goes on afterwards. An empty forced read fails.
+        [Fact]
+        public void ReadRecipe_DuringAWrite_KeepsPollingPausedUntilTheWriteEnds()
+        {
+            var plc = Online();
+            int events = 0, during = -1;
+            var polled = new ManualResetEvent(false);
+            plc.evUpdatedTagsEvent += (s, e) => { events++; polled.Set(); };
+            plc.AddUserTags(new List<string> { "rpm" });
+            Assert.True(polled.WaitOne(5000));
+            plc.evPlcBeginWrite += (s, e) =>
+            {
+                if (during != -1) return;
+                TagElement t;
+                Task.Run(() => plc.ReadRecipe("pct", false, out t)).Wait();
+                int before = events;
+                Thread.Sleep(1500);
+                during = events - before;
+            };
+            Assert.True(plc.WriteTag("pct", "1"));
+            Assert.Equal(0, during);
+            TagList none;
+            Assert.False(plc.ReadRecipe(new List<string>(), true, out none));
+            polled.Reset();
+            Assert.True(polled.WaitOne(5000));
             plc.DisconnectPlc();
         }
 

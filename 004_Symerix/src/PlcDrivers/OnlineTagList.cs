@@ -83,12 +83,10 @@ namespace Symerix.PlcDrivers
          bool ret = false;
          if (base.Count > 0)
          {
-            // The count is decreased before the lookup, so removing an element that is not in the
-            // list still lowers its count.
-            aElement.ReferenceCount--;
-            // The entry is removed only when the last reference is released; for example, after
-            // two Adds, the first Remove returns false and the second returns true.
-            if (this.TFindTagElement(aElement.Tag) != null && aElement.ReferenceCount == 0)
+            // The count is lowered only when this list holds the tag. The entry is removed only
+            // when the last reference is released; for example, after two Adds, the first Remove
+            // returns false and the second returns true.
+            if (this.TFindTagElement(aElement.Tag) != null && --aElement.ReferenceCount == 0)
             {
                ret = base.Remove(aElement);
             }

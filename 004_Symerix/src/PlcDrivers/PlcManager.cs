@@ -37,10 +37,13 @@ namespace Symerix.PlcDrivers
 
         private object WorkerThreadSyncObject = new Object();
         private object ReadWriteSync = new object();
-        private ManualResetEvent WorkerThreadDone = new ManualResetEvent(false);
+        // Signalled while no cycle runs, so a wait before the first GoOnline returns at once.
+        private ManualResetEvent WorkerThreadDone = new ManualResetEvent(true);
         private ManualResetEvent ReleaseClosePort = new ManualResetEvent(false);
         private SpeedModes m_SpeedMode;
         private bool PauseWorkThread;
+        // The number of calls that hold the pause (HoldPause/ReleasePause).
+        private int PauseHolders;
 
         private System.Threading.Timer TimerWorkerThread;
         private OnlineTagList MonitorTagList;
@@ -427,13 +430,13 @@ namespace Symerix.PlcDrivers
                     // Pause first, then wait. The pause stops new cycles from starting, and
                     // UpdateDatabase checks it after each block. The wait then returns once the
                     // cycle in progress has left the port.
-                    PauseWorkThread = true;
+                    HoldPause();
                     WorkerThreadDone.WaitOne();
                     Result = DoWriteTags(aElementList);
                 }
                 finally
                 {
-                    PauseWorkThread = !IsOnline;
+                    ReleasePause();
                 }
             }
             return Result;
@@ -537,13 +540,13 @@ namespace Symerix.PlcDrivers
             {
                 try
                 {
-                    PauseWorkThread = true;
+                    HoldPause();
                     WorkerThreadDone.WaitOne();
                     Result = DoWriteFlag(aElement);
                 }
                 finally
                 {
-                    PauseWorkThread = !IsOnline;
+                    ReleasePause();
                 }
             }
             return Result;
@@ -586,78 +589,84 @@ namespace Symerix.PlcDrivers
             int i = 0;
 
             Logger.Add("Start reading recipe.....");
-            PauseWorkThread = true;
+            HoldPause();
             WorkerThreadDone.WaitOne();
-            // Without a forced read, the result holds copies of the database values from the last
-            // poll, not fresh PLC values.
-            if (aForcePlcRead)
+            try
             {
-                aRcpTags = TagDb.GetMatchingTags(aUserTags, true);
-                if (aRcpTags.Count > 0)
+                // Without a forced read, the result holds copies of the database values from the
+                // last poll, not fresh PLC values.
+                if (aForcePlcRead)
                 {
-                    aRcpTags.Sort();
-                    TagDb.PlcStrucReadFromTagList(aRcpTags, RcpPlcDataList, Settings);
-
-                    for (; i < RcpPlcDataList.Count; i++)
+                    aRcpTags = TagDb.GetMatchingTags(aUserTags, true);
+                    if (aRcpTags.Count > 0)
                     {
-                        UpdatePlcBeginRead();
-                        Thread.Sleep(Settings.Options.DelayBetweenRW);
-                        AllIsOk = this.ReadData(RcpPlcDataList[i]);
-                        if (AllIsOk)
-                        {
-                            UpdatePlcEndRead();
-                            int PercentCompleted;
-                            // Example: 4 blocks report 25, 50, 75 and 100.
-                            double temp = (100.0 / RcpPlcDataList.Count) * (i + 1);
-                            PercentCompleted = Convert.ToInt32(Math.Round(temp));
-                            UpdatePlcRecipeTransfer(PercentCompleted);
+                        aRcpTags.Sort();
+                        TagDb.PlcStrucReadFromTagList(aRcpTags, RcpPlcDataList, Settings);
 
-                        }
-                        else
+                        for (; i < RcpPlcDataList.Count; i++)
                         {
-                            string ErrMsg = string.Format("Error reading at address {0}. Number of registers = {1}", RcpPlcDataList[i].address, RcpPlcDataList[i].antalRegisters);
-                            TagList l = TagDb.Db.TFindAddress(RcpPlcDataList[i].address);
-                            if ((l != null) && (l.Count > 0))
+                            UpdatePlcBeginRead();
+                            Thread.Sleep(Settings.Options.DelayBetweenRW);
+                            AllIsOk = this.ReadData(RcpPlcDataList[i]);
+                            if (AllIsOk)
                             {
-                                ErrMsg += "  (";
-                                foreach (TagElement t in l)
-                                {
-                                    ErrMsg = ErrMsg + t.Tag + ",";
-                                }
-                                ErrMsg += ")";
+                                UpdatePlcEndRead();
+                                int PercentCompleted;
+                                // Example: 4 blocks report 25, 50, 75 and 100.
+                                double temp = (100.0 / RcpPlcDataList.Count) * (i + 1);
+                                PercentCompleted = Convert.ToInt32(Math.Round(temp));
+                                UpdatePlcRecipeTransfer(PercentCompleted);
+
                             }
                             else
                             {
-                                ErrMsg += ". Tag not found.";
+                                string ErrMsg = string.Format("Error reading at address {0}. Number of registers = {1}", RcpPlcDataList[i].address, RcpPlcDataList[i].antalRegisters);
+                                TagList l = TagDb.Db.TFindAddress(RcpPlcDataList[i].address);
+                                if ((l != null) && (l.Count > 0))
+                                {
+                                    ErrMsg += "  (";
+                                    foreach (TagElement t in l)
+                                    {
+                                        ErrMsg = ErrMsg + t.Tag + ",";
+                                    }
+                                    ErrMsg += ")";
+                                }
+                                else
+                                {
+                                    ErrMsg += ". Tag not found.";
+                                }
+                                Logger.Add(ErrMsg);
+                                this.UpdatePlcError();
+                                break;
                             }
-                            Logger.Add(ErrMsg);
-                            this.UpdatePlcError();
-                            break;
+                        }
+
+                        // Values are copied only after every block read succeeded; then i equals
+                        // the block count. On a partial failure aRcpTags holds database copies that
+                        // were not updated.
+                        if (AllIsOk)
+                        {
+                            for (int j = 0; j < i; j++)
+                            {
+                                TagDb.CopyPlcData(RcpPlcDataList[j], aRcpTags, Settings);
+                            }
                         }
                     }
-
-                    // Values are copied only after every block read succeeded; then i equals the
-                    // block count. On a partial failure aRcpTags holds database copies that were
-                    // not updated.
-                    if (AllIsOk)
+                    else
                     {
-                        for (int j = 0; j < i; j++)
-                        {
-                            TagDb.CopyPlcData(RcpPlcDataList[j], aRcpTags, Settings);
-                        }
+                        Logger.Add("Tag not found [{0}]", (aUserTags.Count > 0) ? aUserTags[0] : "");
                     }
                 }
                 else
                 {
-                    Logger.Add("Tag not found [{0}]", aUserTags[0].ToString());
+                    aRcpTags = TagDb.GetMatchingTags(aUserTags, true);
+                    AllIsOk = true;
                 }
             }
-            else
+            finally
             {
-                aRcpTags = TagDb.GetMatchingTags(aUserTags, true);
-                AllIsOk = true;
+                ReleasePause();
             }
-            PauseWorkThread = !IsOnline;
             Logger.Add("Finished reading recipe...");
             if (AllIsOk)
             {
@@ -755,20 +764,17 @@ namespace Symerix.PlcDrivers
         private void SafeAddUserTags(Object stateInfo)
         {
             List<string> aUserTaglist = stateInfo as List<string>;
-            // The earlier pause state is remembered, so a worker paused by someone else is not
-            // resumed here.
+            // The earlier pause state is remembered, so no cycle is waited for when the worker
+            // was already paused.
             bool WasPaused = PauseWorkThread;
 
-            this.PauseWorkThread = true;
+            this.HoldPause();
             if (!WasPaused)
             {
                 WorkerThreadDone.WaitOne();
             }
             this.DoAddUserTags(aUserTaglist);
-            if (!WasPaused)
-            {
-                this.PauseWorkThread = !IsOnline;
-            }
+            this.ReleasePause();
         }
 
         /// <summary>
@@ -801,16 +807,15 @@ namespace Symerix.PlcDrivers
         {
             if (aUserTaglist != null)
             {
-                // This blocks the caller until a running cycle finishes, then restores the
-                // previous pause state.
+                // This blocks the caller until a running cycle finishes.
                 bool WasPaused = PauseWorkThread;
-                PauseWorkThread = true;
+                HoldPause();
                 if (!WasPaused)
                 {
                     WorkerThreadDone.WaitOne();
                 }
                 DoRemoveUserTags(aUserTaglist);
-                PauseWorkThread = WasPaused;
+                ReleasePause();
             }
         }
 
@@ -947,6 +952,28 @@ namespace Symerix.PlcDrivers
         {
             TimerWorkerThread.Change(System.Threading.Timeout.Infinite, System.Threading.Timeout.Infinite);
         }
+
+        /// <summary>
+        /// Foreground calls, and GoOffline while it waits, hold the pause. Polling resumes only
+        /// when the last of them releases it and the link is still online.
+        /// </summary>
+        private void HoldPause()
+        {
+            lock (ReadWriteSync)
+            {
+                PauseHolders++;
+                PauseWorkThread = true;
+            }
+        }
+
+        private void ReleasePause()
+        {
+            lock (ReadWriteSync)
+            {
+                PauseHolders--;
+                PauseWorkThread = (PauseHolders > 0) || !IsOnline;
+            }
+        }
         #endregion
 
         #region DriverManager
@@ -954,8 +981,8 @@ namespace Symerix.PlcDrivers
         {
             // Timer callbacks run on thread-pool threads and can overlap when a cycle outlasts the
             // period. TryEnter makes an overlapping tick return at once instead of queuing behind
-            // the running one. PauseWorkThread is tested first, so no new cycle starts once a
-            // foreground request has set it.
+            // the running one. PauseWorkThread is tested before and again after the Reset, so no
+            // new cycle starts once a foreground request has set it.
             if ((this.PauseWorkThread == false) && (Monitor.TryEnter(WorkerThreadSyncObject) == true))
             {
                 // WorkerThreadDone is non-signalled only while a cycle runs. Foreground callers
@@ -965,7 +992,11 @@ namespace Symerix.PlcDrivers
 
                 try
                 {
-                    UpdateDatabase();
+                    // A caller that set the pause before the Reset has already passed its WaitOne.
+                    if (!this.PauseWorkThread)
+                    {
+                        UpdateDatabase();
+                    }
                 }
                 finally
                 {
@@ -1184,9 +1215,10 @@ namespace Symerix.PlcDrivers
                     // The timer is stopped before the pause is set, so no new ticks arrive. A
                     // cycle still running gets up to 8 s to finish.
                     StopTimer();
-                    this.PauseWorkThread = true;
+                    this.HoldPause();
                     WorkerThreadDone.WaitOne(8000, false); 
                     base.GoOffline();
+                    this.ReleasePause();
                     Logger.Add("Offline.");
                     this.ReleaseClosePort.Set();
                 }

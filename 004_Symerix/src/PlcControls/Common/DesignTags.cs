@@ -37,8 +37,8 @@ namespace Symerix.PlcControls.Common
                 foreach (KeyValuePair<ValueUpdaterBase, UserTags> kvp in
                     UIControlsCollection)
                 {
-                    // Controls whose type carries a PlcControlAttribute are left out, even when
-                    // their key is a WinValueUpdater.
+                    // Controls whose type carries an enabled PlcControlAttribute are left out,
+                    // even when their key is a WinValueUpdater.
                     if (!kvp.Key.IsPlcControlClass)
                     {
                         winControl = kvp.Key as WinValueUpdater;
@@ -431,14 +431,12 @@ namespace Symerix.PlcControls.Common
                             PlcControlAttribute plcAttr =
                                 theAttribute as PlcControlAttribute;
 
-                            // This value is kept only until the caller assigns the method's return
-                            // value to the same field.
                             this.m_IsPlcControlClass = plcAttr.IsPlcControl;
 
                             this.m_ControlType = plcAttr.ControlType;
 
                             // Only the first PlcControlAttribute found is used.
-                            return true;
+                            return plcAttr.IsPlcControl;
                         }
                     }
                 }
@@ -511,9 +509,8 @@ namespace Symerix.PlcControls.Common
 
                 this.FormatDelegate = aFormatDelegate;
 
-                // The return value overwrites the flag that CheckIsPlcControl set from the
-                // attribute. Any PlcControlAttribute on the control's type therefore marks the key
-                // as a Plc control, whatever its IsPlcControl value.
+                // A PlcControlAttribute on the control's type marks the key as a Plc control when
+                // its IsPlcControl is true.
                 this.m_IsPlcControlClass = this.CheckIsPlcControl(aControl);
             }
 
@@ -574,21 +571,20 @@ namespace Symerix.PlcControls.Common
                             {
                                 ProgressBar t = this.m_WinControl
                                     as ProgressBar;
-                                // Convert.ToInt32 throws on text that is not an integer. A
-                                // ProgressBar also throws when the value lies outside its
-                                // Minimum..Maximum range, for example 150 on a 0..100 bar.
-                                t.Value = Convert.ToInt32(tag.PlcValue);
+                                // The value is rounded and kept within Minimum..Maximum, for
+                                // example 150 on a 0..100 bar shows 100.
+                                t.Value = (int)Math.Max(t.Minimum, Math.Min(t.Maximum,
+                                    Math.Round(Convert.ToDouble(tag.PlcValue))));
                             }
 
                             if (this.m_WinControl is NumericUpDown)
                             {
                                 NumericUpDown t = this.m_WinControl
                                     as NumericUpDown;
-                                // The value must fit in a 16-bit integer (-32768..32767) and
-                                // within the control's Minimum..Maximum. For example, "42" becomes
-                                // 42.
-                                t.Value = Convert.ToInt16(
-                                    tag.PlcValue);
+                                // The value is kept within the control's Minimum..Maximum. For
+                                // example, "42.5" becomes 42.5.
+                                t.Value = Math.Max(t.Minimum, Math.Min(t.Maximum,
+                                    Convert.ToDecimal(Convert.ToDouble(tag.PlcValue))));
                             }
                         }
                         else
@@ -641,8 +637,8 @@ namespace Symerix.PlcControls.Common
 
                 this.FormatDelegate = aFormatDelegate;
 
-                // Same rule as for Windows controls: the presence of the attribute, not its
-                // IsPlcControl value, decides the flag.
+                // Same rule as for Windows controls: the attribute's IsPlcControl value decides the
+                // flag.
                 this.m_IsPlcControlClass = this.CheckIsPlcControl(aControl);
             }
 
@@ -816,8 +812,8 @@ namespace Symerix.PlcControls.Common
                         #endregion
                 }
 
-                // Plc Control?
-                if (kvp.Key.IsPlcControlClass)
+                // Plc Control? The key's type decides, since the attribute need not match it.
+                if (kvp.Key is PlcValueUpdater)
                 {
                     PlcValueUpdater plcKey = kvp.Key as PlcValueUpdater;
 
@@ -865,8 +861,8 @@ namespace Symerix.PlcControls.Common
             foreach (KeyValuePair<ValueUpdaterBase, UserTags> kvp in
                 UIControlsCollection)
             {
-                // Plc Control?
-                if (kvp.Key.IsPlcControlClass)
+                // Plc Control? The key's type decides, since the attribute need not match it.
+                if (kvp.Key is PlcValueUpdater)
                 {
                     PlcValueUpdater plcKey = kvp.Key as PlcValueUpdater;
 

@@ -589,7 +589,7 @@ namespace Symerix.PlcDrivers.Recipe
                for (int i = 0; i < m_Items.Count; i++)
                {
                   RecipeElement src = m_Items[i];
-                  RecipeElement dest = aDest.Items[src.Tag];
+                  RecipeElement dest = aDest.Items.TFindRecipeElement(src.Tag);
                   if (dest != null)
                   {
                      if (src.IsFlag == dest.IsFlag)
