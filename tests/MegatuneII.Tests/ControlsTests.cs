@@ -347,7 +347,7 @@ namespace MegatuneII.Tests
             lCloser.Tick += delegate                  // closes the out-of-range message
             {
                 foreach (Form f in Application.OpenForms)
-                    if (f.Modal) { f.Close(); return; }
+                    if (f.Modal && f.Text == "Out Of Range") { f.Close(); return; }
             };
             lCloser.Start();
             KeyPressEventArgs lKey = new KeyPressEventArgs(aDigit);
