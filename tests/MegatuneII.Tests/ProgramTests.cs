@@ -11,6 +11,10 @@ using Symerix.PlcControls.Setup;
 using Symerix.WinControls.Input;
 using Xunit;
 
+// One test class at a time: Mono's Windows Forms and JIT were seen to hang or crash the test host
+// when classes that open windows and start threads ran side by side.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
 // The program's jobs that need no controller, run through FormMain's own handlers (issue 7).
 // Every FormMain here is left with a window handle (hidden, never disposed): its trial check posts
 // to it 240 s after start, and a post to a destroyed window would end the test host.
