@@ -174,7 +174,7 @@ namespace Symerix.PlcDrivers
                     // one UInt16 register each. For example, the third SregRead entry maps to
                     // 900002. Tags are appended without a check for existing ones, so each call
                     // adds another set.
-                    int Address = 900000 + i;
+                    int Address = PlcStruc2.SpecialRegisterReadStart + i;
                     t.InitElement(Settings.AddressInfo.SregRead[i].SregName, Address, 1, TypeCode.UInt16);
                     TagDb.Db.Add(t);
                     antal++;
@@ -185,7 +185,7 @@ namespace Symerix.PlcDrivers
                 for (int i = 0; i < Settings.AddressInfo.SregWrite.Length; i++)
                 {
                     TagElement t = new TagElement();
-                    int Address = 950000 + i;
+                    int Address = PlcStruc2.SpecialRegisterWriteStart + i;
                     t.InitElement(Settings.AddressInfo.SregWrite[i].SregName, Address, 1, TypeCode.UInt16);
                     TagDb.Db.Add(t);
                     antal++;
