@@ -360,7 +360,7 @@ namespace Symerix.PlcDrivers
                     if (Result)
                     {
                         UpdatePlcEndWrite();
-                        temp = (100.0 / (double)NumBlocks) * (i + 1);
+                        temp = (100.0 / NumBlocks) * (i + 1);
                         // Math.Round rounds midpoints to even. With 8 blocks the first step gives
                         // 12.5 → 12 and the third gives 37.5 → 38.
                         PercentCompleted = Convert.ToInt32(Math.Round(temp));
@@ -404,7 +404,7 @@ namespace Symerix.PlcDrivers
                     }
                     // Flags continue after the register blocks. With NumBlocks = 5 and 2 flags,
                     // they report (5-2)+0+1 → 80 and then 100.
-                    temp = (100.0 / (double)NumBlocks) * ((NumBlocks - FlagTagsList.Count) + i + 1);
+                    temp = (100.0 / NumBlocks) * ((NumBlocks - FlagTagsList.Count) + i + 1);
                     PercentCompleted = Convert.ToInt32(Math.Round(temp));
                     UpdatePlcRecipeTransfer(PercentCompleted);
                 }
@@ -934,7 +934,7 @@ namespace Symerix.PlcDrivers
             WorkerThreadDone.Set();
             // The first tick comes after 500 ms, then one tick every SpeedMode milliseconds. The
             // enum values are used directly as the period.
-            TimerWorkerThread.Change((int)(500), (int)SpeedMode);
+            TimerWorkerThread.Change(500, (int)SpeedMode);
         }
         private void ReStartTimer()
         {
@@ -944,7 +944,7 @@ namespace Symerix.PlcDrivers
             if (!this.PauseWorkThread)
             {
                 WorkerThreadDone.WaitOne();
-                TimerWorkerThread.Change((int)(500), (int)SpeedMode);
+                TimerWorkerThread.Change(500, (int)SpeedMode);
             }
         }
 
