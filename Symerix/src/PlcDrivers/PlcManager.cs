@@ -256,8 +256,7 @@ namespace Symerix.PlcDrivers
                 {
                     if (aCopy)
                     {
-                        TagElement Temp = new TagElement(Original);
-                        return Temp;
+                        return new TagElement(Original);
                     }
                     return Original;
                 }
@@ -283,8 +282,7 @@ namespace Symerix.PlcDrivers
             {
                 if (aCopy)
                 {
-                    TagElement Temp = new TagElement(Original);
-                    return Temp;
+                    return new TagElement(Original);
                 }
                 return Original;
             }
@@ -1070,8 +1068,7 @@ namespace Symerix.PlcDrivers
         /// <returns></returns>
         public override bool LoadDriver(string aDriverName)
         {
-            bool retval = false;
-            retval = base.LoadDriver(aDriverName);
+            bool retval = base.LoadDriver(aDriverName);
             if (retval)
             {
                 // System tags and the block size are applied only when a database is already

@@ -231,8 +231,7 @@ namespace Symerix.PlcDrivers.Recipe
       {
          // The match is ordinal and case-sensitive, and only the first element with this tag is
          // returned when tags repeat. An element with a null Tag throws here.
-         RecipeElement e = this.Find(p => p.Tag.CompareTo(aTag) == 0);
-         return e;
+         return this.Find(p => p.Tag.CompareTo(aTag) == 0);
       }
       /// <summary>
       /// Gets a new <see cref="RecipeList"/> with <see cref="RecipeElement"/> instances which have the same priority then @param{aPriority}.
@@ -244,8 +243,7 @@ namespace Symerix.PlcDrivers.Recipe
          // The result is a new list that holds the same element instances, so changes to its
          // elements show in this list too.
          List<RecipeElement> lst = this.FindAll(p => p.Priority == aPriority);
-         RecipeList ret = new RecipeList(lst);
-         return ret;
+         return new RecipeList(lst);
       }
       /// <summary>
       /// Gets all tag names as <see cref="List&lt;T&gt;"/> from this instance
