@@ -379,15 +379,11 @@ namespace Symerix.PlcDrivers.Recipe
       /// <param name="aPlc">A <see cref="PlcManager"/> class.</param>
       private List<TagList> GroupPriority(PlcManager aPlc)
       {
-         // This must match RecipeElement.MaxPriority, because priorities above this bound are
-         // never grouped and never written.
-         const int maxPriority = 10;
-
          int recipeCount = 0;
          List<TagList> ret = new List<TagList>(25);
          // Priority 0 is visited first, so each returned TagList in turn is written before the
          // next lower-priority group.
-         for (int i = 0; i <= maxPriority; i++)
+         for (int i = 0; i <= RecipeElement.MaxPriority; i++)
          {
             RecipeList list = m_Items.TFindPriority(i);
             if (list != null && list.Count > 0)
