@@ -229,8 +229,8 @@ namespace Symerix.PlcDrivers.Recipe
       /// <returns>A <see cref="RecipeElement"/> class if it is found, otherwise null.</returns>
       public RecipeElement TFindRecipeElement(string aTag)
       {
-         // The match is ordinal and case-sensitive, and only the first element with this tag is
-         // returned when tags repeat. An element with a null Tag throws here.
+         // The match uses the current culture and is case-sensitive, and only the first element
+         // with this tag is returned when tags repeat. An element with a null Tag throws here.
          return this.Find(p => p.Tag.CompareTo(aTag) == 0);
       }
       /// <summary>
