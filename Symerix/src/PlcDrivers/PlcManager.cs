@@ -174,7 +174,7 @@ namespace Symerix.PlcDrivers
                     // one UInt16 register each. For example, the third SregRead entry maps to
                     // 900002. Tags are appended without a check for existing ones, so each call
                     // adds another set.
-                    int Address = 900000 + i;
+                    int Address = PlcStruc2.SpecialRegisterReadStart + i;
                     t.InitElement(Settings.AddressInfo.SregRead[i].SregName, Address, 1, TypeCode.UInt16);
                     TagDb.Db.Add(t);
                     antal++;
@@ -185,7 +185,7 @@ namespace Symerix.PlcDrivers
                 for (int i = 0; i < Settings.AddressInfo.SregWrite.Length; i++)
                 {
                     TagElement t = new TagElement();
-                    int Address = 950000 + i;
+                    int Address = PlcStruc2.SpecialRegisterWriteStart + i;
                     t.InitElement(Settings.AddressInfo.SregWrite[i].SregName, Address, 1, TypeCode.UInt16);
                     TagDb.Db.Add(t);
                     antal++;
@@ -256,8 +256,7 @@ namespace Symerix.PlcDrivers
                 {
                     if (aCopy)
                     {
-                        TagElement Temp = new TagElement(Original);
-                        return Temp;
+                        return new TagElement(Original);
                     }
                     return Original;
                 }
@@ -283,8 +282,7 @@ namespace Symerix.PlcDrivers
             {
                 if (aCopy)
                 {
-                    TagElement Temp = new TagElement(Original);
-                    return Temp;
+                    return new TagElement(Original);
                 }
                 return Original;
             }
@@ -360,7 +358,7 @@ namespace Symerix.PlcDrivers
                     if (Result)
                     {
                         UpdatePlcEndWrite();
-                        temp = (100.0 / (double)NumBlocks) * (i + 1);
+                        temp = (100.0 / NumBlocks) * (i + 1);
                         // Math.Round rounds midpoints to even. With 8 blocks the first step gives
                         // 12.5 → 12 and the third gives 37.5 → 38.
                         PercentCompleted = Convert.ToInt32(Math.Round(temp));
@@ -404,7 +402,7 @@ namespace Symerix.PlcDrivers
                     }
                     // Flags continue after the register blocks. With NumBlocks = 5 and 2 flags,
                     // they report (5-2)+0+1 → 80 and then 100.
-                    temp = (100.0 / (double)NumBlocks) * ((NumBlocks - FlagTagsList.Count) + i + 1);
+                    temp = (100.0 / NumBlocks) * ((NumBlocks - FlagTagsList.Count) + i + 1);
                     PercentCompleted = Convert.ToInt32(Math.Round(temp));
                     UpdatePlcRecipeTransfer(PercentCompleted);
                 }
@@ -934,7 +932,7 @@ namespace Symerix.PlcDrivers
             WorkerThreadDone.Set();
             // The first tick comes after 500 ms, then one tick every SpeedMode milliseconds. The
             // enum values are used directly as the period.
-            TimerWorkerThread.Change((int)(500), (int)SpeedMode);
+            TimerWorkerThread.Change(500, (int)SpeedMode);
         }
         private void ReStartTimer()
         {
@@ -944,7 +942,7 @@ namespace Symerix.PlcDrivers
             if (!this.PauseWorkThread)
             {
                 WorkerThreadDone.WaitOne();
-                TimerWorkerThread.Change((int)(500), (int)SpeedMode);
+                TimerWorkerThread.Change(500, (int)SpeedMode);
             }
         }
 
@@ -1070,8 +1068,7 @@ namespace Symerix.PlcDrivers
         /// <returns></returns>
         public override bool LoadDriver(string aDriverName)
         {
-            bool retval = false;
-            retval = base.LoadDriver(aDriverName);
+            bool retval = base.LoadDriver(aDriverName);
             if (retval)
             {
                 // System tags and the block size are applied only when a database is already

@@ -229,10 +229,9 @@ namespace Symerix.PlcDrivers.Recipe
       /// <returns>A <see cref="RecipeElement"/> class if it is found, otherwise null.</returns>
       public RecipeElement TFindRecipeElement(string aTag)
       {
-         // The match is ordinal and case-sensitive, and only the first element with this tag is
-         // returned when tags repeat. An element with a null Tag throws here.
-         RecipeElement e = this.Find(p => p.Tag.CompareTo(aTag) == 0);
-         return e;
+         // The match uses the current culture and is case-sensitive, and only the first element
+         // with this tag is returned when tags repeat. An element with a null Tag throws here.
+         return this.Find(p => p.Tag.CompareTo(aTag) == 0);
       }
       /// <summary>
       /// Gets a new <see cref="RecipeList"/> with <see cref="RecipeElement"/> instances which have the same priority then @param{aPriority}.
@@ -244,8 +243,7 @@ namespace Symerix.PlcDrivers.Recipe
          // The result is a new list that holds the same element instances, so changes to its
          // elements show in this list too.
          List<RecipeElement> lst = this.FindAll(p => p.Priority == aPriority);
-         RecipeList ret = new RecipeList(lst);
-         return ret;
+         return new RecipeList(lst);
       }
       /// <summary>
       /// Gets all tag names as <see cref="List&lt;T&gt;"/> from this instance
@@ -381,15 +379,11 @@ namespace Symerix.PlcDrivers.Recipe
       /// <param name="aPlc">A <see cref="PlcManager"/> class.</param>
       private List<TagList> GroupPriority(PlcManager aPlc)
       {
-         // This must match RecipeElement.MaxPriority, because priorities above this bound are
-         // never grouped and never written.
-         const int maxPriority = 10;
-
          int recipeCount = 0;
          List<TagList> ret = new List<TagList>(25);
          // Priority 0 is visited first, so each returned TagList in turn is written before the
          // next lower-priority group.
-         for (int i = 0; i <= maxPriority; i++)
+         for (int i = 0; i <= RecipeElement.MaxPriority; i++)
          {
             RecipeList list = m_Items.TFindPriority(i);
             if (list != null && list.Count > 0)
