@@ -105,7 +105,7 @@ namespace MegatuneII.Library
         /// <returns></returns>
         public static double FuelConsumption(int rpm, double pulseWidth, double roadSpeed)
         {
-            int num=Program.formMain.ApplSetting.NumOfCylinders;
+            int cylinders=Program.formMain.ApplSetting.NumOfCylinders;
             int inj=Program.formMain.ApplSetting.InjectorCC;
             double deadTime = 0.1;
             int divider=Program.formMain.ApplSetting.DividerOrAlternating;
@@ -117,7 +117,7 @@ namespace MegatuneII.Library
             // Injections per minute are rpm × cylinders / (divider × 2), each flowing (pulse width
             // − 0.1 ms dead time) / 60000 of an injector's cc/min rating. Example: 3000 rpm, 4
             // cylinders, divider 1, 5.1 ms, 200 cc gives 100 cc/min, i.e. 6 l/h.
-            double flow = rpm * (num / (divider*2.0))*((pulseWidth - deadTime) / 60000.0)*inj;
+            double flow = rpm * (cylinders / (divider*2.0))*((pulseWidth - deadTime) / 60000.0)*inj;
             ri = (flow * 60);
             rh = ri / 1000;
             // At 6 l/h and 60 km/h this gives 10 l/100 km. A roadSpeed of 0 divides a double by
