@@ -37,7 +37,6 @@ namespace MegatuneII.Library
                      break;
 
                 case ControllerTypes.VEMS:
-                    v = aValue;
                     if (v > 211)
                         ret = ((v + 47.5) / 16)/14.7;
                     else
