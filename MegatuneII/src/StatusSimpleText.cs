@@ -91,9 +91,9 @@ namespace MegatuneII
       base.OnPaintBackground( e );
 
       Graphics gfx = e.Graphics;
-      Pen a = new Pen( Color.Red, 0.1f );
+      Pen borderPen = new Pen( Color.Red, 0.1f );
       // Width and height minus one keep the right and bottom edges inside the form.
-      gfx.DrawRectangle( a, 0, 0, this.Width - 1, this.Height - 1 );
+      gfx.DrawRectangle( borderPen, 0, 0, this.Width - 1, this.Height - 1 );
     }
 
     private void InternalCloseWindow()
