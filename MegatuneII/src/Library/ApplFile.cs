@@ -24,7 +24,7 @@ namespace MegatuneII.Library
     private int m_NumOfCylinders;
     private int m_InjectorCC;
     private int m_DividerOrAlternating;
-    private string WebID;
+    private string m_WebID;
     private int m_InfoCounter1;
 
     /// <summary>
@@ -44,7 +44,7 @@ namespace MegatuneII.Library
       m_DividerOrAlternating = 1;
       // Takes the value DefaultWebID holds at construction; later changes to that static affect
       // only objects created afterwards.
-      WebID = ApplFile.DefaultWebID;
+      m_WebID = ApplFile.DefaultWebID;
       m_InfoCounter1 = 0;
     }
 
@@ -74,7 +74,7 @@ namespace MegatuneII.Library
     /// The element name comes from the property, so the XML uses WebID1, not WebID.
     /// </summary>
     [XmlElement]
-    public string WebID1 { get { return WebID; } set { WebID = value; } }
+    public string WebID1 { get { return m_WebID; } set { m_WebID = value; } }
     [XmlElement]
     public int InfoCounter1 { get { return m_InfoCounter1; } set { m_InfoCounter1 = value; } }
   }
