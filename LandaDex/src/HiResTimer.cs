@@ -236,7 +236,7 @@ namespace LandaDex
 
         private double Duration(int iterations, double aElapsed)
         {
-            return (double)((aElapsed * (double)multiplier) / frequency / iterations) / Divisor;
+            return (aElapsed * (double)multiplier) / frequency / iterations / Divisor;
         }
 
         /// <summary>

@@ -45,7 +45,7 @@ namespace LandaDex
             uiRetVal = SetFlag(aFlagState, aFlag, uiVal);
             // Bits above 15 are dropped, so a flag number of 16 or more leaves the value
             // unchanged.
-            uiRetVal = (UInt32)(uiRetVal & 0xFFFF);   // Mask
+            uiRetVal = uiRetVal & 0xFFFF;   // Mask
             return Convert.ToUInt16(uiRetVal);
         }
 
@@ -63,7 +63,7 @@ namespace LandaDex
 
             uiVal = aVal;
             uiRetVal = SetFlag(aFlagState, aFlag, uiVal);
-            uiRetVal = (UInt32)(uiRetVal & 0xFF);   // Mask
+            uiRetVal = uiRetVal & 0xFF;   // Mask
             return Convert.ToByte(uiRetVal);
         }
 
@@ -74,7 +74,7 @@ namespace LandaDex
         /// <param name="aValue"></param>
         public static bool IsFlagSet(int aFlag, UInt16 aValue)
         {
-            bool bFlagState = !((UInt16)(aValue & (1 << aFlag)) == 0);
+            bool bFlagState = !((aValue & (1 << aFlag)) == 0);
             return bFlagState;
         }
 
