@@ -413,8 +413,7 @@ namespace LandaDex
             get 
             {
                 // The dictionary indexer throws KeyNotFoundException for an unknown name.
-                HiResTimer tm = TimerList[aKey];
-                return tm;
+                return TimerList[aKey];
             }
         }
         #endregion

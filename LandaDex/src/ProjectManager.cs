@@ -80,13 +80,11 @@ namespace LandaDex
 
         private void CopyProject(string aSrc, string aDest, bool aOverwrite)
         {
-            string sSource = aSrc;
-            string sDestignation = aDest;
             LandaDex.FileCopyHelper aFileCopyHelper = new FileCopyHelper();
             aFileCopyHelper.OverWriteMode = aOverwrite;
             if (evUpdateFileCopy != null)
                 aFileCopyHelper.evUpdateFileCopy += evUpdateFileCopy;
-            aFileCopyHelper.CopyDirectory(sSource, sDestignation);
+            aFileCopyHelper.CopyDirectory(aSrc, aDest);
         }
 
         /// <summary>
@@ -105,8 +103,7 @@ namespace LandaDex
         public void CopyCurrentProjectFiles(string aDestignation, bool aOverwrite)
         {
             string sSource = MyProjectDir;
-            string sDestignation = aDestignation;
-            CopyProject(sSource, sDestignation, aOverwrite);
+            CopyProject(sSource, aDestignation, aOverwrite);
         }
 
         /// <summary>
