@@ -362,8 +362,8 @@ namespace LandaDex
             {
                 try
                 {
-                    System.Text.Encoding type = System.Text.Encoding.ASCII;
-                    sRet = type.GetString(aBuf, 2, bStringLength);
+                    System.Text.Encoding lEnc = System.Text.Encoding.ASCII;
+                    sRet = lEnc.GetString(aBuf, 2, bStringLength);
                     return sRet;
                 }
                 catch
