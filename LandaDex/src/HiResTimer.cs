@@ -236,7 +236,7 @@ namespace LandaDex
 
         private double Duration(int iterations, double aElapsed)
         {
-            return (double)((aElapsed * (double)multiplier) / frequency / iterations) / Divisor;
+            return (aElapsed * (double)multiplier) / frequency / iterations / Divisor;
         }
 
         /// <summary>
@@ -413,8 +413,7 @@ namespace LandaDex
             get 
             {
                 // The dictionary indexer throws KeyNotFoundException for an unknown name.
-                HiResTimer tm = TimerList[aKey];
-                return tm;
+                return TimerList[aKey];
             }
         }
         #endregion
