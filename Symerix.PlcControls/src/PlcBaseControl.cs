@@ -172,9 +172,7 @@ namespace Symerix.PlcControls
 				(this.Tag as WinPlcControlTag); 
 				if( tag.ControlTags != null )
 				{
-					TagElement			tagElem					= tag.ControlTags[0];
-
-                    return tagElem.PlcValueDouble;
+					return tag.ControlTags[0].PlcValueDouble;
 				}
 			}
 			return 0.0;

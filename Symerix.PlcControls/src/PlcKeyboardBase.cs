@@ -242,8 +242,7 @@ namespace Symerix.PlcControls
 		{
 
 			// try to focus next control
-			bool valid				= aControl.Parent.SelectNextControl( aControl, aForward, false, false, true );
-			return valid;
+			return aControl.Parent.SelectNextControl( aControl, aForward, false, false, true );
 		}
 
 		public bool		MapEnterToClick

@@ -317,8 +317,7 @@ namespace Symerix.PlcControls.Setup
                 // Applies the font to every child, dots included, so widths stay consistent.
                 for (int i = 0; i < Controls.Count; i++)
                 {
-                    Control control = this.Controls[i];
-                    control.Font = value;
+                    this.Controls[i].Font = value;
                 } /* endfor */
             }
         }
