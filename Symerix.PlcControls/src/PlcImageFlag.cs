@@ -256,7 +256,6 @@ namespace Symerix.PlcControls
 
 			// Draw text if an image is shown for the current state
 			Rectangle myRect = this.ClientRectangle;
-			myRect = this.ClientRectangle;
 			string myText = this.Text;
 			Color myTextColor = ForeColor;
 

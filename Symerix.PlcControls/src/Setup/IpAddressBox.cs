@@ -75,7 +75,7 @@ namespace Symerix.PlcControls.Setup
             {
                 if (value != String.Empty && value != null)
                 {
-                    string[] R = value.ToString().Split('.');
+                    string[] R = value.Split('.');
                     if (R != null)
                     {
                         for (int j = 0; j < IpBoxes.Count; j++)
