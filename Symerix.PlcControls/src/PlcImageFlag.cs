@@ -63,8 +63,8 @@ namespace Symerix.PlcControls
 			get {return ((m_Values[0] == 1) ? true : false); }
 			set 
 			{ 
-				bool reverse = (m_Values[0]== 1) ? true : false;
-				if(reverse != value)
+				bool isChecked = (m_Values[0]== 1) ? true : false;
+				if(isChecked != value)
 				{
 					m_Values[0] = value ? 1.0 : 0.0;
 					Invalidate();

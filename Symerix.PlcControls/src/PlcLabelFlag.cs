@@ -334,8 +334,8 @@ namespace Symerix.PlcControls
 			}
 			set
 			{
-				bool			newValue				= ( m_Values[0] == 1.0 );
-				if( newValue != value ) 
+				bool			isChecked				= ( m_Values[0] == 1.0 );
+				if( isChecked != value ) 
 				{
 					m_Values[0]			= value ? 1.0 : 0.0; 
 					this.Invalidate();
