@@ -54,10 +54,10 @@ namespace Symerix.PlcControls
         {
             // Value is only assigned when the tag value differs, because the Value setter always
             // invalidates. This avoids a repaint on every refresh cycle when nothing changed.
-            double tl = GetTagValue();
-            if (tl != Value)
+            double tagValue = GetTagValue();
+            if (tagValue != Value)
             {
-                Value = tl;
+                Value = tagValue;
             }
         }
 
@@ -297,7 +297,7 @@ namespace Symerix.PlcControls
             double I = m_Maximum - m_Minnimum;
 
             double CoefficientPixelToValue;
-            double Konditional, K, UnknownSize;
+            double ValueFromMin, K, PixelSize;
 
             int maxpix = ClientRectangle.Width;
 
@@ -316,16 +316,16 @@ namespace Symerix.PlcControls
             if (K < m_Minnimum)
                 K = m_Minnimum;
 
-            Konditional = K - m_Minnimum;
+            ValueFromMin = K - m_Minnimum;
 
-            UnknownSize = Konditional * CoefficientPixelToValue;
+            PixelSize = ValueFromMin * CoefficientPixelToValue;
 
             if (Inverted)
-                UnknownSize -= m_Maximum * CoefficientPixelToValue;
+                PixelSize -= m_Maximum * CoefficientPixelToValue;
 
             // Convert.ToInt32 rounds to nearest, with halves going to even. Example: 33 * 2.3 =
             // 75.9 gives 76 pixels.
-            return System.Convert.ToInt32(UnknownSize);
+            return System.Convert.ToInt32(PixelSize);
         }
 
         /// <summary>
