@@ -84,8 +84,8 @@ namespace Symerix.PlcControls
 
             if (this.Tag is WinPlcControlTag)               //Tag contains DesingTimeBindings.
             {
-                WinPlcControlTag performer = this.Tag as WinPlcControlTag;
-                if (performer.Plc != null && performer.Plc.IsOnline)        //Check if there is a valid Plc communication channel
+                WinPlcControlTag controlTag = this.Tag as WinPlcControlTag;
+                if (controlTag.Plc != null && controlTag.Plc.IsOnline)        //Check if there is a valid Plc communication channel
                 {
                     // Two refreshes are skipped so the cyclic read does not put back the old bit
                     // before the controller has taken the write.
@@ -93,14 +93,14 @@ namespace Symerix.PlcControls
 
                     Cursor.Current = Cursors.WaitCursor;    // be polite and inform the user to hold back on the mouse-button for a while
 
-                    TagElement tag = new TagElement(performer.ControlTags[0]) ;	// a copy: the poller refreshes the database element meanwhile
+                    TagElement tag = new TagElement(controlTag.ControlTags[0]) ;	// a copy: the poller refreshes the database element meanwhile
                     if (tag.IsFlag)
                     {
                         // The value written is the inverse of the current state; Checked flips
                         // only after the controller accepts the write, so a failed write leaves
                         // the box as it was.
                         tag.PlcValueBool = !this.Checked;
-                        bool success = performer.Plc.WriteFlag(tag);
+                        bool success = controlTag.Plc.WriteFlag(tag);
                         if (success)
                         {
                             this.Checked = !Checked;
@@ -113,7 +113,7 @@ namespace Symerix.PlcControls
                         TagElement newMemory;
                         // For a word tag the whole value is read fresh first, so the other bits
                         // keep the controller's current state and only m_BitFlag is changed.
-                        bool success = performer.Plc.ReadRecipe(tag.Tag, true, out newMemory);
+                        bool success = controlTag.Plc.ReadRecipe(tag.Tag, true, out newMemory);
                         if (success)
                         {
                             switch(newMemory.ValueType)
@@ -132,7 +132,7 @@ namespace Symerix.PlcControls
                                     // type throws here, and the wait cursor set above stays on.
                                     throw new Exception("PlcCheckbox value type is wrong!");
                             }
-                            success = performer.Plc.WriteTag(newMemory);
+                            success = controlTag.Plc.WriteTag(newMemory);
                             if(success)
                             {
                                 this.Checked = !Checked;
