@@ -75,7 +75,7 @@ namespace Symerix.PlcControls.Setup
             {
                 if (value != String.Empty && value != null)
                 {
-                    string[] R = value.ToString().Split('.');
+                    string[] R = value.Split('.');
                     if (R != null)
                     {
                         for (int j = 0; j < IpBoxes.Count; j++)
@@ -317,8 +317,7 @@ namespace Symerix.PlcControls.Setup
                 // Applies the font to every child, dots included, so widths stay consistent.
                 for (int i = 0; i < Controls.Count; i++)
                 {
-                    Control control = this.Controls[i];
-                    control.Font = value;
+                    this.Controls[i].Font = value;
                 } /* endfor */
             }
         }
