@@ -84,8 +84,8 @@ namespace Symerix.PlcControls.Setup
       set
       {
         base.Font = value;
-        for (int lIndex = 0; lIndex < Controls.Count; lIndex++)
-          Controls[lIndex].Font = value;
+        for (int aIndex = 0; aIndex < Controls.Count; aIndex++)
+          Controls[aIndex].Font = value;
       }
     }
 

@@ -193,23 +193,23 @@ namespace Symerix.PlcControls.Setup
       aData.Serial.BaudRate = Convert.ToInt32(coBaud.Items[GetValidIndex(coBaud)]);
       aData.Serial.DataBits = Convert.ToInt32(coDatabits.Items[GetValidIndex(coDatabits)]);
 
-      string lStr = coStopbits.Items[GetValidIndex(coStopbits)].ToString();
+      string aStr = coStopbits.Items[GetValidIndex(coStopbits)].ToString();
 
       // Stop bits and parity are matched by enum name, ignoring case; with no match the setting
       // keeps its previous value.
-      foreach (object lItem in EnumFieldsCF.EnumToArray(new StopBits()))
-        if ((string.Compare(lStr, lItem.ToString(), true) == 0))
+      foreach (object aItem in EnumFieldsCF.EnumToArray(new StopBits()))
+        if ((string.Compare(aStr, aItem.ToString(), true) == 0))
         {
-          aData.Serial.PortStopBits = (StopBits)lItem;
+          aData.Serial.PortStopBits = (StopBits)aItem;
           break;
         }
 
-      lStr = coParity.Items[GetValidIndex(coParity)].ToString();
+      aStr = coParity.Items[GetValidIndex(coParity)].ToString();
 
-      foreach (object lItem in EnumFieldsCF.EnumToArray(new Parity()))
-        if ((string.Compare(lStr, lItem.ToString(), true) == 0))
+      foreach (object aItem in EnumFieldsCF.EnumToArray(new Parity()))
+        if ((string.Compare(aStr, aItem.ToString(), true) == 0))
         {
-          aData.Serial.PortParity = (Parity)lItem;
+          aData.Serial.PortParity = (Parity)aItem;
           break;
         }
 
@@ -225,56 +225,56 @@ namespace Symerix.PlcControls.Setup
       if (coSerialPort.SelectedIndex < 0)
         coSerialPort.SelectedIndex = 0;
 
-      string lStr;
-      Int32 lVal;
+      string aStr;
+      Int32 aVal;
 
-      lVal = aData.Serial.BaudRate;
-      lStr = lVal.ToString();
+      aVal = aData.Serial.BaudRate;
+      aStr = aVal.ToString();
       // GetCoIndex returns -1 for a value not in the list, which clears the selection; GetData
       // then falls back to the first item.
-      coBaud.SelectedIndex = GetCoIndex(coBaud, lStr);
+      coBaud.SelectedIndex = GetCoIndex(coBaud, aStr);
 
-      lVal = aData.Serial.DataBits;
-      lStr = lVal.ToString();
-      coDatabits.SelectedIndex = GetCoIndex(coDatabits, lStr);
+      aVal = aData.Serial.DataBits;
+      aStr = aVal.ToString();
+      coDatabits.SelectedIndex = GetCoIndex(coDatabits, aStr);
       
 
-      lStr = aData.Serial.PortStopBits.ToString();
-      coStopbits.SelectedIndex = GetCoIndex(coStopbits, lStr);
+      aStr = aData.Serial.PortStopBits.ToString();
+      coStopbits.SelectedIndex = GetCoIndex(coStopbits, aStr);
 
-      lStr = aData.Serial.PortParity.ToString();
-      coParity.SelectedIndex = GetCoIndex(coParity, lStr);
+      aStr = aData.Serial.PortParity.ToString();
+      coParity.SelectedIndex = GetCoIndex(coParity, aStr);
     }
 
     private int GetCoIndex(ComboBox aCombo, string aCmp)
     {
-      List<string> lList = new List<string>();
+      List<string> aList = new List<string>();
 
-      foreach (string lItem in aCombo.Items)
-        lList.Add(lItem);
+      foreach (string aItem in aCombo.Items)
+        aList.Add(aItem);
 
-      return lList.IndexOf(aCmp);
+      return aList.IndexOf(aCmp);
     }
 
     private void InitPortTypes()
     {
-      string lPortName;
+      string aPortName;
       // Lists COM1 to COM29 on the full framework, COM1 to COM19 otherwise.
       if (Win32Kernel.FullFramework())
       {
         //WindowsForm has additional options
-        for (int lPortIndex = 1; lPortIndex < 30; lPortIndex++)
+        for (int aPortIndex = 1; aPortIndex < 30; aPortIndex++)
         {
-          lPortName = "COM" + lPortIndex.ToString();
-          coSerialPort.Items.Add(lPortName);
+          aPortName = "COM" + aPortIndex.ToString();
+          coSerialPort.Items.Add(aPortName);
         }
       }
       else
       {
-        for (int lPortIndex = 1; lPortIndex < 20; lPortIndex++)
+        for (int aPortIndex = 1; aPortIndex < 20; aPortIndex++)
         {
-          lPortName = "COM" + lPortIndex.ToString();
-          coSerialPort.Items.Add(lPortName);
+          aPortName = "COM" + aPortIndex.ToString();
+          coSerialPort.Items.Add(aPortName);
         }
       }
 
@@ -283,12 +283,12 @@ namespace Symerix.PlcControls.Setup
       coBaud.SelectedIndex = 0;
 
       // Items are the enum names, which the name matching in GetData and SetData relies on.
-      foreach (object lItem in EnumFieldsCF.EnumToArray(new Parity()))
-        coParity.Items.Add(lItem.ToString());
+      foreach (object aItem in EnumFieldsCF.EnumToArray(new Parity()))
+        coParity.Items.Add(aItem.ToString());
       coParity.SelectedIndex = 0;
 
-      foreach (object lItem in EnumFieldsCF.EnumToArray(new StopBits()))
-        coStopbits.Items.Add(lItem.ToString());
+      foreach (object aItem in EnumFieldsCF.EnumToArray(new StopBits()))
+        coStopbits.Items.Add(aItem.ToString());
       coStopbits.SelectedIndex = 0;
     }
   }
