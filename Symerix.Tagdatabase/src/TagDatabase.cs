@@ -123,12 +123,12 @@ namespace Symerix.Tagdatabase
             // respDb holds only the tags whose addresses fall inside the block this response
             // covers.
             TagList respDb = aRequestDb.TFindAddressRange(aData.address, aData.antalRegisters, aPlc);
-            bool isDf1CircuitA = false;
+            bool isDf1Float = false;
 
             // DF1 addresses from 200000 up to 299999 use 4 buffer bytes per address instead of the
             // driver's ByteSizeAddressing.
             if ((aData.address >= 200000) && (aData.address < 300000) && (aPlc is AllenBradleyDF1Settings))
-                isDf1CircuitA = true;
+                isDf1Float = true;
 
 
                 if (respDb != null)
@@ -139,7 +139,7 @@ namespace Symerix.Tagdatabase
                     for (int n = 0; n < respDb.Count; n++)
                         {
                         item = respDb[n];
-                        if (isDf1CircuitA)
+                        if (isDf1Float)
                         {
                             addrInc = 4;
                             // The buffer offset is the distance from the block start times bytes
@@ -165,11 +165,11 @@ namespace Symerix.Tagdatabase
         public void CopyTagData(TagList aRequestDb, PlcStruc2 aData, DriverSetting aPlc)
             {
             TagList respDb = aRequestDb.TFindAddressRange(aData.address, aData.antalRegisters, aPlc);
-            bool isDf1CircuitA = false;
+            bool isDf1Float = false;
             if ((aData.address >= 200000) && (aData.address < 300000))
             {
                 if (aPlc is AllenBradleyDF1Settings)
-                    isDf1CircuitA = true;
+                    isDf1Float = true;
             }
 
 
@@ -182,7 +182,7 @@ namespace Symerix.Tagdatabase
                     for (int n = 0; n < respDb.Count; n++)
                     {
                         item = respDb[n];
-                        if (isDf1CircuitA)
+                        if (isDf1Float)
                         {
                             addrInc = 4;
                             indexInBuffer = (item.Address - aData.address) * addrInc;
