@@ -127,7 +127,7 @@ namespace Symerix.Tagdatabase
 
             // DF1 addresses from 200000 up to 299999 use 4 buffer bytes per address instead of the
             // driver's ByteSizeAddressing.
-            if ((aData.address >= 200000) && (aData.address < 300000) && (aPlc is AllenBradleyDF1Settings))
+            if ((aData.address >= PlcStruc2.FloatRegisterStart) && (aData.address < PlcStruc2.StringRegisterStart) && (aPlc is AllenBradleyDF1Settings))
                 isDf1Float = true;
 
 
@@ -166,7 +166,7 @@ namespace Symerix.Tagdatabase
             {
             TagList respDb = aRequestDb.TFindAddressRange(aData.address, aData.antalRegisters, aPlc);
             bool isDf1Float = false;
-            if ((aData.address >= 200000) && (aData.address < 300000))
+            if ((aData.address >= PlcStruc2.FloatRegisterStart) && (aData.address < PlcStruc2.StringRegisterStart))
             {
                 if (aPlc is AllenBradleyDF1Settings)
                     isDf1Float = true;
@@ -210,7 +210,7 @@ namespace Symerix.Tagdatabase
             if (aIndex < aTags.Count)
                 {
                 TagElement tag = aTags[aIndex];
-                if (tag.Address >= 300000)
+                if (tag.Address >= PlcStruc2.StringRegisterStart)
                     {
                     // Do nothing.  This will break out a few lines later, and this new request will be added to the list
                     return 0;
@@ -267,7 +267,7 @@ namespace Symerix.Tagdatabase
                 lLen = aPlc.GetNumOfPlcAddresses(tag.ValueType) * tag.NumberOfArrayValues;
                 // If it is higher than 300000 it is most likely the plc driver's watchdog
                 // So we will add the item to the list and let the driver address it... 
-                if (tag.Address >= 300000)
+                if (tag.Address >= PlcStruc2.StringRegisterStart)
                     {
                     PlcStruc2 psItem = new PlcStruc2(lStart, lLen);
                     aPlcStrucList.Add(psItem);
@@ -324,7 +324,7 @@ namespace Symerix.Tagdatabase
             if (aIndex < aTags.Count)
                 {
                 TagElement tag = aTags[aIndex];
-                if (tag.Address >= 300000)
+                if (tag.Address >= PlcStruc2.StringRegisterStart)
                     {
                     // Do nothing.  This will break out a few lines later, and this new request will be added to the list
                     return 0;
@@ -392,7 +392,7 @@ namespace Symerix.Tagdatabase
                 TagElement tag = aTags[k];
                 lStart = tag.Address;
                 lLen = aPlc.GetNumOfPlcAddresses(tag.ValueType) * tag.NumberOfArrayValues;
-                if (tag.Address >= 300000)
+                if (tag.Address >= PlcStruc2.StringRegisterStart)
                     {
                     PlcStruc2 psItem = new PlcStruc2(lStart, lLen);
                     aPlcStrucList.Add(psItem);
