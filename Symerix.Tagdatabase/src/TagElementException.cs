@@ -8,16 +8,16 @@ namespace Symerix.Tagdatabase
     /// </summary>
     public class TagElementException : Exception
     {
-        private const string overflowMessage = "Tag error. ";
+        private const string messagePrefix = "Tag error. ";
 
-        public TagElementException() : base(overflowMessage) { }
+        public TagElementException() : base(messagePrefix) { }
         /// <summary>
         /// For example, "Value is null or empty" becomes "Tag error.  - Value is null or empty".
         /// </summary>
         public TagElementException(string auxMessage)
-            : base(String.Format("{0} - {1}", overflowMessage, auxMessage)) { }
+            : base(String.Format("{0} - {1}", messagePrefix, auxMessage)) { }
         public TagElementException(string auxMessage, System.Exception inner)
-            : base(String.Format("{0} - {1}", overflowMessage, auxMessage), inner) { }
+            : base(String.Format("{0} - {1}", messagePrefix, auxMessage), inner) { }
     }
 
 }
