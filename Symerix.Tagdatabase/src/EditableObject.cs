@@ -50,24 +50,24 @@ namespace Symerix.Tagdatabase
             // In case CancelEdit, we can restore them
             if (props != null)
                 return;
-            System.Reflection.PropertyInfo[] objs = GetType().GetProperties(
+            System.Reflection.PropertyInfo[] properties = GetType().GetProperties(
                 System.Reflection.BindingFlags.Public |
                 System.Reflection.BindingFlags.Instance);
 
             // The capacity is only an initial size hint; the table grows as entries are added.
-            props = new Hashtable(objs.Length);
+            props = new Hashtable(properties.Length);
             // A property whose getter throws is left out of the snapshot, and the loop goes on
             // with the next one.
-            for (int lupe = 0; lupe < objs.Length; lupe++)
+            for (int lupe = 0; lupe < properties.Length; lupe++)
             {
                 // Only properties with a public setter are recorded, because only those can be
                 // written back on CancelEdit.
-                if (objs[lupe].GetSetMethod() != null)
+                if (properties[lupe].GetSetMethod() != null)
                 {
                     try
                     {
-                        object val = objs[lupe].GetValue(this, null);
-                        props.Add(objs[lupe].Name, val);
+                        object val = properties[lupe].GetValue(this, null);
+                        props.Add(properties[lupe].Name, val);
                     }
                     catch (System.Reflection.TargetInvocationException)
                     {
@@ -85,19 +85,19 @@ namespace Symerix.Tagdatabase
             // Without a prior BeginEdit there is nothing to restore, so the call does nothing.
             if (props == null)
                 return;
-            System.Reflection.PropertyInfo[] objs = GetType().GetProperties(
+            System.Reflection.PropertyInfo[] properties = GetType().GetProperties(
                  System.Reflection.BindingFlags.Public |
                  System.Reflection.BindingFlags.Instance);
-            for (int lupe = 0; lupe < objs.Length; lupe++)
+            for (int lupe = 0; lupe < properties.Length; lupe++)
             {
                 // A property that is missing from the snapshot is left as it is.
-                if (objs[lupe].GetSetMethod() != null && props.ContainsKey(objs[lupe].Name))
+                if (properties[lupe].GetSetMethod() != null && props.ContainsKey(properties[lupe].Name))
                 {
                     // Only a changed value is written back, because several properties may show
                     // one stored value and a lossy one would overwrite it (a TagElement's PlcValue*).
-                    object val = props[objs[lupe].Name];
-                    if (!object.Equals(objs[lupe].GetValue(this, null), val))
-                        objs[lupe].SetValue(this, val,null);
+                    object val = props[properties[lupe].Name];
+                    if (!object.Equals(properties[lupe].GetValue(this, null), val))
+                        properties[lupe].SetValue(this, val,null);
                 }
             }
             // Dropping the snapshot ends the edit, so the next BeginEdit takes a fresh one.
