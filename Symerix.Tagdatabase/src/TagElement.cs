@@ -1062,40 +1062,40 @@ namespace Symerix.Tagdatabase
                     else
                     {
                         // Rounding is to the nearest even value, so 2.5 stores 2 and 3.5 stores 4.
-                        double tempSingle = Math.Round(tempVal,0);
+                        double rounded = Math.Round(tempVal,0);
 
                         if (ValueType == TypeCode.Int32)
                         {
-                            PlcValueInt32 = (Int32)tempSingle;
+                            PlcValueInt32 = (Int32)rounded;
                         }
                         else
                         {
-                            PlcValueUInt32 = (UInt32)tempSingle;
+                            PlcValueUInt32 = (UInt32)rounded;
                         }
                     }
                 }
                 else
                 {
-                    double tempSingle = Math.Round(tempVal, 0);
+                    double rounded = Math.Round(tempVal, 0);
                     if (values.Length == 2)
                     {
                         if (ValueType == TypeCode.Int16)
                         {
-                            PlcValueInt16 = (Int16)tempSingle;
+                            PlcValueInt16 = (Int16)rounded;
                         }
                         else
                         {
-                            PlcValueUInt16 = (UInt16)tempSingle;
+                            PlcValueUInt16 = (UInt16)rounded;
                         }
                     }else
                     {
                         if (ValueType == TypeCode.SByte)
                         {
-                            PlcValueSByte = (SByte)tempSingle;
+                            PlcValueSByte = (SByte)rounded;
                         }
                         else
                         {
-                            PlcValueByte = (byte)tempSingle;
+                            PlcValueByte = (byte)rounded;
                         }
                     }
                 }
