@@ -3,7 +3,6 @@ using System.Xml.Serialization;
 using Symerix.PlcDrivers;
 using LandaDex;
 using System.Collections.Generic;
-using Symerix.Tagdatabase;
 using System.Collections;
 
 namespace Symerix.Tagdatabase
