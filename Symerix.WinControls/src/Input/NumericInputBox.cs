@@ -7,7 +7,7 @@ using System.Globalization;
 
 namespace Symerix.WinControls.Input {
 	/// <summary>
-	/// Summary description for Numericinputbox.
+	/// Summary description for NumericInputBox.
 	/// </summary>
 	[DesignTimeVisible(false)]
 	public class NumericInputBox : System.Windows.Forms.UserControl, IPopupNumericControl, IPopupUserControl {
