@@ -9,18 +9,18 @@ namespace Symerix.WinControls.Input
     abstract class SpinnerBase : PictureBox
     {
         /// <summary>
-        /// tim1 holds the start delay, and tim2 repeats the count until release.
+        /// delayTimer holds the start delay, and repeatTimer repeats the count until release.
         /// </summary>
-        private Timer tim1 = new Timer(),
-            tim2 = new Timer();
+        private Timer delayTimer = new Timer(),
+            repeatTimer = new Timer();
 
         public SpinnerBase()
         {
             this.SizeMode = PictureBoxSizeMode.StretchImage;
-            this.tim1.Interval = 700;
-            this.tim2.Interval = 75;
-            this.tim1.Tick += new EventHandler(TimerEventStart);
-            this.tim2.Tick += new EventHandler(TimerEventCount);
+            this.delayTimer.Interval = 700;
+            this.repeatTimer.Interval = 75;
+            this.delayTimer.Tick += new EventHandler(TimerEventStart);
+            this.repeatTimer.Tick += new EventHandler(TimerEventCount);
         }
         protected override void OnMouseDown(MouseEventArgs e)
         {
@@ -32,14 +32,14 @@ namespace Symerix.WinControls.Input
             // The first count is raised at once on press, and repeats follow only after the 700 ms
             // delay.
             OnSpinCount(new EventArgs());
-            this.tim1.Enabled = true;
+            this.delayTimer.Enabled = true;
         }
         protected override void OnMouseUp(MouseEventArgs e)
         {
             // Both timers are stopped because release can come during the delay or during
             // repeating.
-            this.tim1.Enabled = false;
-            this.tim2.Enabled = false;
+            this.delayTimer.Enabled = false;
+            this.repeatTimer.Enabled = false;
             if (SpinImageNormal != null && this.Image != SpinImageNormal)
             {
                 this.Image = SpinImageNormal;
@@ -50,8 +50,8 @@ namespace Symerix.WinControls.Input
         {
             // Disabling the delay timer makes it fire once, so the 75 ms repeat starts only once
             // per press.
-            this.tim1.Enabled = false;
-            this.tim2.Enabled = true;
+            this.delayTimer.Enabled = false;
+            this.repeatTimer.Enabled = true;
         }
         private void TimerEventCount(Object sender, EventArgs myEventArgs)
         {
@@ -61,8 +61,8 @@ namespace Symerix.WinControls.Input
         {
             if (disposing)
             {
-                tim1.Dispose();
-                tim2.Dispose();
+                delayTimer.Dispose();
+                repeatTimer.Dispose();
             }
             base.Dispose(disposing);
         }
