@@ -211,11 +211,11 @@ namespace Symerix.WinControls.Input {
 		}
 
 		private void bnPlusMinus_Click(object sender, System.EventArgs e) {
-			double d = nmSpinbox1.m_Value;
+			double d = nmSpinbox1.DisplayValue;
 			// Subtracting the value from itself and then once more negates it, e.g. 3 - 3 - 3 =
-			// -3. It writes m_Value directly instead of going through Value.
+			// -3. It writes DisplayValue directly instead of going through Value.
 			d = d -d - d;
-			nmSpinbox1.m_Value = d;
+			nmSpinbox1.DisplayValue = d;
 		}
 
 		private void bnOK_KeyUp(object sender, System.Windows.Forms.KeyEventArgs e) {

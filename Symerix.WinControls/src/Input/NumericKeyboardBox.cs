@@ -346,7 +346,7 @@ namespace Symerix.WinControls.Input
 		{
 			// get the display value as double
 
-			double aValueDouble = (double)nmSpinbox1.m_Value;
+			double aValueDouble = (double)nmSpinbox1.DisplayValue;
 			double aValueNev;
 			
 			// get 2 * value, subtract it
@@ -356,7 +356,7 @@ namespace Symerix.WinControls.Input
 			aValueNev -= aValueDouble;
 			aValueNev -= aValueDouble;
 
-			nmSpinbox1.m_Value = aValueNev;
+			nmSpinbox1.DisplayValue = aValueNev;
 			// The result of the check is not used here. Closing depends on it only on Enter and
 			// the OK key.
 			ValidateValue();
@@ -412,7 +412,7 @@ namespace Symerix.WinControls.Input
 			if(aKeyChar == Convert.ToChar(Keys.Back))
 			{
 				// cut off last digit first, if it's a backspace
-				double aValueDouble = (double)nmSpinbox1.m_Value;
+				double aValueDouble = (double)nmSpinbox1.DisplayValue;
 				// Backspace trims the last character of the value's default string form, e.g. 125
 				// becomes "12". The shorter text is stored only if ValidateInput accepts it and it
 				// converts; otherwise the old value stays.
@@ -424,7 +424,7 @@ namespace Symerix.WinControls.Input
 					aVal = aVal.Remove(aVal.Length - 1, 1);
 					try {
 						 if(NumericSpinbox.ValidateInput(aVal, NumericSpinbox.DecimalChar, MaxDecimals))
-							nmSpinbox1.m_Value = Convert.ToDouble(aVal);
+							nmSpinbox1.DisplayValue = Convert.ToDouble(aVal);
 					}catch(Exception)
 					{
 						// old value here

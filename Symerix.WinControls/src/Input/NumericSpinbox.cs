@@ -8,7 +8,7 @@ namespace Symerix.WinControls.Input
 {
 	/// <summary>
 	/// Number field with up/down spinners, filled key by key (AddChar) by the keypads. The number
-	/// shown is m_Value; with FakeDecimals, Value is that number times 10^MaxDecimals (a PLC
+	/// shown is DisplayValue; with FakeDecimals, Value is that number times 10^MaxDecimals (a PLC
 	/// integer holding a fixed-point number), otherwise the same. The limits are in Value's units.
 	/// </summary>
 	[DesignTimeVisible(true)]
@@ -135,7 +135,7 @@ namespace Symerix.WinControls.Input
 		public void EndInit()
 		{
 			m_Initializing = false;
-			m_Value = mValue;
+			DisplayValue = mValue;
 		}
 		#endregion
 
@@ -225,7 +225,7 @@ namespace Symerix.WinControls.Input
 		/// <summary>
 		/// The number as shown, rounded to MaxDecimals; setting it shows it.
 		/// </summary>
-		internal double m_Value
+		internal double DisplayValue
 		{
 			get { return mValue; }
 			set
@@ -240,7 +240,7 @@ namespace Symerix.WinControls.Input
 		public double Value
 		{
 			get { return m_FakeDecimals ? Math.Round(mValue * FakeFactor) : mValue; }
-			set { m_Value = value / FakeFactor; }
+			set { DisplayValue = value / FakeFactor; }
 		}
 
 		/// <summary>
