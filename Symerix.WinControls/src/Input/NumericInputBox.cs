@@ -270,7 +270,7 @@ namespace Symerix.WinControls.Input {
 
 		public System.Int32 MaxDecimals
 		{
-			get {return (System.Int32) nmSpinbox1.MaxDecimals;}
+			get {return nmSpinbox1.MaxDecimals;}
 			set{nmSpinbox1.MaxDecimals = value;}
 		}
 

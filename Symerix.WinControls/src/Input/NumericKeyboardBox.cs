@@ -346,7 +346,7 @@ namespace Symerix.WinControls.Input
 		{
 			// get the display value as double
 
-			double aValueDouble = (double)nmSpinbox1.DisplayValue;
+			double aValueDouble = nmSpinbox1.DisplayValue;
 			double aValueNev;
 			
 			// get 2 * value, subtract it
@@ -412,7 +412,7 @@ namespace Symerix.WinControls.Input
 			if(aKeyChar == Convert.ToChar(Keys.Back))
 			{
 				// cut off last digit first, if it's a backspace
-				double aValueDouble = (double)nmSpinbox1.DisplayValue;
+				double aValueDouble = nmSpinbox1.DisplayValue;
 				// Backspace trims the last character of the value's default string form, e.g. 125
 				// becomes "12". The shorter text is stored only if ValidateInput accepts it and it
 				// converts; otherwise the old value stays.
