@@ -25,8 +25,7 @@ namespace Symerix.WinControls
 		/// </summary>
 		static public void DrawFocusRect(Graphics gr, Rectangle aRect)
 		{
-			int mWidth = mFocusedFrameWidth;
-			Pen p = new Pen(mFocusedFrameColor, (float)mWidth);
+			Pen p = new Pen(mFocusedFrameColor, mFocusedFrameWidth);
 			switch(mFocusedBorderStyle)
 			{
 				case FocusedBorderStyle.Dotted:

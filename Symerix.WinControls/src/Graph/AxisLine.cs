@@ -21,14 +21,13 @@ namespace Symerix.WinControls.Graph
 			// One pen serves both axes; only its colour changes between the two lines, and it is
 			// disposed after both are drawn.
 			Pen tPen = new Pen(parentGraph.YAxisColor);
-			RectangleF tGraphArea = parentGraph.GraphArea;
+			Rectangle tGraphArea = parentGraph.GraphArea;
 
-			// Both axes start at the graph area's bottom-left corner, with coordinates truncated
-			// to whole pixels.
-			graphics.DrawLine(tPen, (int)tGraphArea.Left, (int)tGraphArea.Bottom, (int)tGraphArea.Left, (int)tGraphArea.Top);
+			// Both axes start at the graph area's bottom-left corner.
+			graphics.DrawLine(tPen, tGraphArea.Left, tGraphArea.Bottom, tGraphArea.Left, tGraphArea.Top);
 
 			tPen.Color = parentGraph.XAxisColor;
-			graphics.DrawLine(tPen, (int)tGraphArea.Left, (int)tGraphArea.Bottom, (int)tGraphArea.Right, (int)tGraphArea.Bottom);
+			graphics.DrawLine(tPen, tGraphArea.Left, tGraphArea.Bottom, tGraphArea.Right, tGraphArea.Bottom);
 
 			tPen.Dispose();
 		}
