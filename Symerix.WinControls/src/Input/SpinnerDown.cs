@@ -5,7 +5,7 @@ namespace Symerix.WinControls.Input
 {
 	/// <summary>
 	/// Internal class used to implement the bottom spinner button
-	/// <seealso cref="NumericSpinner"/>
+	/// <seealso cref="NumericSpinbox"/>
 	/// </summary>
 	internal class SpinnerDown : SpinnerBase
 	{
