@@ -596,23 +596,23 @@ namespace Symerix.WinControls.Clocks
             // bottom.
             if (m_ShowDateOnBottom) fontMultiplier=fontMultiplier+(float)0.45;
 
-            Font textFont22 = new Font(FontFamily.GenericSansSerif, this.Font.Size*fontMultiplier, FontStyle.Regular);
+            Font dateFont = new Font(FontFamily.GenericSansSerif, this.Font.Size*fontMultiplier, FontStyle.Regular);
             // When the date is not at the bottom, its centre sits at three quarters of the width
             // minus the font size plus 4, which is inside the dial below the centre. Width 80 with
             // a 5.36 pt font gives 60 - 9 = 51.
-            int diff1 = this.Width - (this.Width / 4);
-            diff1 -= (int)(textFont22.Size+4);
-            int position1 = this.Width / 2;
+            int dateY = this.Width - (this.Width / 4);
+            dateY -= (int)(dateFont.Size+4);
+            int dateX = this.Width / 2;
             if (m_ShowDateOnBottom)
             {
                 // The bottom placement lies below the face square. Width 80 with a 9.08 pt font
                 // gives 80 + 9 + 4 = 93, so the control needs to be taller than it is wide.
-                diff1 = this.Width + (int)textFont22.Size + 4;
+                dateY = this.Width + (int)dateFont.Size + 4;
             }
-            SizeF newsize = drawBuffer.mMemDC.MeasureString(date, textFont22);
+            SizeF newsize = drawBuffer.mMemDC.MeasureString(date, dateFont);
             // The box pads the measured text by 2 px on each side horizontally and 1 px
             // vertically.
-            Rectangle rect = new Rectangle((int)((float)position1 - newsize.Width / 2 - 2), (int)((float)diff1 - newsize.Height / 2 - 1), (int)newsize.Width+4, (int)newsize.Height+2);
+            Rectangle rect = new Rectangle((int)((float)dateX - newsize.Width / 2 - 2), (int)((float)dateY - newsize.Height / 2 - 1), (int)newsize.Width+4, (int)newsize.Height+2);
             SolidBrush dateBrush = new SolidBrush(this.ForeColor);
             // Transparent skips the fill or frame completely.
             if (m_DateBackColor != Color.Transparent)
@@ -627,9 +627,9 @@ namespace Symerix.WinControls.Clocks
                 drawBuffer.mMemDC.DrawRectangle(framePen, rect);
                 framePen.Dispose();
             }
-            drawBuffer.mMemDC.DrawString(date, textFont22, dateBrush, position1, diff1, format);
+            drawBuffer.mMemDC.DrawString(date, dateFont, dateBrush, dateX, dateY, format);
             dateBrush.Dispose();
-            textFont22.Dispose();
+            dateFont.Dispose();
             }
             // calculate coordinates
             float hours = (2 * PI) * (this.m_Value.Hour + this.m_Value.Minute / 60.0f) / 12F;
