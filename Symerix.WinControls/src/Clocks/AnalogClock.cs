@@ -612,7 +612,7 @@ namespace Symerix.WinControls.Clocks
             SizeF newsize = drawBuffer.mMemDC.MeasureString(date, dateFont);
             // The box pads the measured text by 2 px on each side horizontally and 1 px
             // vertically.
-            Rectangle rect = new Rectangle((int)((float)dateX - newsize.Width / 2 - 2), (int)((float)dateY - newsize.Height / 2 - 1), (int)newsize.Width+4, (int)newsize.Height+2);
+            Rectangle rect = new Rectangle((int)(dateX - newsize.Width / 2 - 2), (int)(dateY - newsize.Height / 2 - 1), (int)newsize.Width+4, (int)newsize.Height+2);
             SolidBrush dateBrush = new SolidBrush(this.ForeColor);
             // Transparent skips the fill or frame completely.
             if (m_DateBackColor != Color.Transparent)
@@ -640,7 +640,7 @@ namespace Symerix.WinControls.Clocks
             {
                 // Smooth style adds milliseconds, so 12.5 s gives 75°. Normal style below uses
                 // whole seconds.
-                seconds = (float)(this.m_Value.Second + (double)this.m_Value.Millisecond * 0.001) * 6f * PI / 180f;
+                seconds = (float)(this.m_Value.Second + this.m_Value.Millisecond * 0.001) * 6f * PI / 180f;
             }
             else
             {

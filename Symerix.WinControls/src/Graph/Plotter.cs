@@ -487,7 +487,7 @@ namespace Symerix.WinControls.Graph
 			double diffPercent = (aYdata - aChannel.MinimumValue) / diff;
 			int YpixelPos;
 			YpixelPos = GraphArea.Bottom - (int)(diffPercent * (float)GraphArea.Height);
-			float graduationSize = (float)GraphArea.Width / ((float)LogsVisible);
+			float graduationSize = (float)GraphArea.Width / LogsVisible;
 			// GraphMarginLeft equals GraphArea.Left here, because ClientRectangle.Left of a
 			// control is 0.
 			float tmp = (graduationSize * aScreenIdx) + GraphMarginLeft;
@@ -503,11 +503,11 @@ namespace Symerix.WinControls.Graph
 		BaseGraph.ScreenPlot ValueFromScreenPos( Channel aChannel, int aXpixelPos, int aYpixelPos )
 		{
 			// get dataValue for y position
-			float valuePercent = (float)(GraphArea.Bottom - aYpixelPos) / (float)GraphArea.Height;
+			float valuePercent = (float)(GraphArea.Bottom - aYpixelPos) / GraphArea.Height;
 			double diff = aChannel.MaximumValue - aChannel.MinimumValue;
 			double y = aChannel.MinimumValue + valuePercent * diff;
 			// get x pos and index
-			float normalizedPos = (float)(aXpixelPos - GraphArea.Left);
+			float normalizedPos = aXpixelPos - GraphArea.Left;
 			float graduationSize = (float)GraphArea.Width / ((float)LogsVisible + 1);	// +1 because of the normalized pos calculation
 			float returnedValue = (normalizedPos / graduationSize);
 			int xIndex = (int)Math.Round(returnedValue) + ScrollOffset;
@@ -624,19 +624,19 @@ namespace Symerix.WinControls.Graph
 			yAxisValueStringFormat.LineAlignment = StringAlignment.Center;
 			Brush yTextBrush = new SolidBrush(ActiveChannel.ChannelColor);			
 			// calc position for all gridline values
-			float graphicY = (float)(GraphArea.Top - ((float)Font.Size)/2f);
-			float spaceBetweenValuesY = (float)GraphArea.Height / (float)(GraduationsY);
+			float graphicY = GraphArea.Top - Font.Size/2f;
+			float spaceBetweenValuesY = (float)GraphArea.Height / GraduationsY;
 			float dataValuegraduationLabelCounter = 0;
 			double yAxisGraduationValue = (ActiveChannel.MaximumValue - 
 			                               ActiveChannel.MinimumValue) / 
-			                               (double)(GraduationsY);
+			                               GraduationsY;
 			string yAxisGraduationText = string.Empty;
 			// Draws GraduationsY + 1 labels from Maximum down to Minimum. For example, Min 0, Max
 			// 100 and 4 graduations give 100, 75, 50, 25, 0, each Height/4 apart.
 			for (int index = GraduationsY; index >= 0; --index)
 			{
-				RectangleF labelRect = new RectangleF((float)ClientRectangle.Left, graphicY,
-				                                    GraphMarginLeft - (float)Font.Size/2f, Font.Size);
+				RectangleF labelRect = new RectangleF(ClientRectangle.Left, graphicY,
+				                                    GraphMarginLeft - Font.Size/2f, Font.Size);
 				double yGraduationDataValue = ActiveChannel.MaximumValue - 
 				                              (yAxisGraduationValue*dataValuegraduationLabelCounter);
 				dataValuegraduationLabelCounter++;
@@ -671,7 +671,7 @@ namespace Symerix.WinControls.Graph
 			Brush xTextBrush = new SolidBrush(XAxisColor);
 			// calc position for all gridline values
 			float graphicX = GraphArea.Left;
-			float spaceBetweenValuesX = (float)GraphArea.Width / (float)GraduationsX;
+			float spaceBetweenValuesX = (float)GraphArea.Width / GraduationsX;
 			float labelOffsetY = 4f;
 			// One label per graduation, LoggingsPerGraduationX logs apart; Max(1, ...) keeps the step
 			// positive. For example, with 5 the labels show the offset, offset + 5, offset + 10, and
