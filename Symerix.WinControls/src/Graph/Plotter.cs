@@ -334,10 +334,9 @@ namespace Symerix.WinControls.Graph
 		protected override void OnPaint(PaintEventArgs e)
 		{
 			if (!Visible) return;
-			System.Drawing.Graphics graph = e.Graphics;
 			try
 			{
-				Draw(graph);
+				Draw(e.Graphics);
 			}
 			catch (NullReferenceException exn)
 			{
@@ -831,8 +830,7 @@ namespace Symerix.WinControls.Graph
 			int textHeight = (int)(2 * this.Font.Size);
 			int textStartY = GraphArea.Bottom - textHeight - 2;
 			
-			Rectangle hoverCoordinateRect = new Rectangle(textStartX, textStartY, (int)(stringSize.Width+0.5f), textHeight);
-			return hoverCoordinateRect;
+			return new Rectangle(textStartX, textStartY, (int)(stringSize.Width+0.5f), textHeight);
 		}
 		
 		/// <summary>
