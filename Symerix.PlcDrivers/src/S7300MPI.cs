@@ -475,7 +475,7 @@ namespace Symerix.PlcDrivers
             }
             catch (PlcDriverException e)
             {
-                LOG(StrError(-56));
+                LOG(StrError(S7ErrorCodes.InitAdapterFailed));
                 return false;
             }
             return true;
@@ -554,7 +554,7 @@ namespace Symerix.PlcDrivers
 
                 if (false == InitStep(1, Fix1, Fix1.Length, "MPI 1 initAdapter"))
                 {
-                    LOG(StrError(-56));
+                    LOG(StrError(S7ErrorCodes.InitAdapterFailed));
                     return false;
                 }
                 // 2. Schritt
@@ -575,7 +575,7 @@ namespace Symerix.PlcDrivers
 
                 if (false == InitStep(4, Fix2, Fix2.Length, "MPI 1 initAdapter"))
                 {
-                    LOG(StrError(-56));
+                    LOG(StrError(S7ErrorCodes.InitAdapterFailed));
                     return false;
                 }
 
@@ -627,11 +627,11 @@ namespace Symerix.PlcDrivers
             }
             catch (PlcDriverException e)
             {
-                LOG(StrError(-56));
+                LOG(StrError(S7ErrorCodes.InitAdapterFailed));
                 return false;
             }
 
-            LOG(StrError(-56));
+            LOG(StrError(S7ErrorCodes.InitAdapterFailed));
             return false;
         }
 
@@ -667,7 +667,7 @@ namespace Symerix.PlcDrivers
             }
             catch (PlcDriverException e)
             {
-                return (-1026);
+                return (S7ErrorCodes.HardwareException);
             }
             return (0);
         }

@@ -40,7 +40,7 @@ namespace Symerix.PlcDrivers
 		public const int NotAvailableInS5 = -131;
 		public const int ShortPacket = -1024;
 		public const int Timeout = -1025;
-		public const int Exception1 = -1026;
+		public const int HardwareException = -1026;
 		// ISO Transport
 		public const int ChecksumError = -2048; // ISO Checksum error
 
