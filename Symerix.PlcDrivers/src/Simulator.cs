@@ -49,7 +49,7 @@ namespace Symerix.PlcDrivers
 			incrediments[0] = 250;
 			incrediments[1] = 100;
 			incrediments[2] = 1;
-			incrediments[3] = SIMULATE_DM;
+			incrediments[3] = 10;
 			incrediments[4] = 250;
 			incrediments[5] = 1;
 			incrediments[6] = 1;
@@ -103,8 +103,8 @@ namespace Symerix.PlcDrivers
 				DM[simAddr[4]] = 0;
 			// Words 5 to 8 restart at the negative of their limit, giving a ramp between -limit
 			// and +limit. For example, word 8 steps by 285 from -2000 up past 2000.
-			if (DM[simAddr[5]] > SIMULATE_DM)
-				DM[simAddr[5]] = (-SIMULATE_DM);
+			if (DM[simAddr[5]] > 10)
+				DM[simAddr[5]] = -10;
 			if (DM[simAddr[6]] > 30)
 				DM[simAddr[6]] = -30;
 			if (DM[simAddr[7]] > 100)
