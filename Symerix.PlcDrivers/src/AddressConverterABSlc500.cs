@@ -93,7 +93,7 @@ namespace Symerix.PlcDrivers
 
 				// Files below 7 get 100000 added, e.g. "N.5.20" gives 5*256+20+100000 = 101300.
 				addr = dbnum * 256 + element;
-                if (dbnum < 7) addr += 100000;
+                if (dbnum < 7) addr += PlcStruc2.IRRegisterStart;
 			}
 
 			return addr;

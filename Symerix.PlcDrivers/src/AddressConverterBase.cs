@@ -30,14 +30,14 @@ namespace Symerix.PlcDrivers
       if (aRegisterType == PlcStruc2.PlcRegisterTypes.SpecialRegisterRead)
       {
         // Special Registers
-        aOffset = aOffset - 900000;
+        aOffset = aOffset - PlcStruc2.SpecialRegisterReadStart;
         if (aOffset < Plc.Settings.AddressInfo.SregRead.Length)
           scmd = Plc.Settings.AddressInfo.SregRead[aOffset].SregName;
       }
       else if (aRegisterType == PlcStruc2.PlcRegisterTypes.SpecialRegisterWrite)
       {
         // Special Registers
-        aOffset = aOffset - 950000;
+        aOffset = aOffset - PlcStruc2.SpecialRegisterWriteStart;
         if (aOffset < Plc.Settings.AddressInfo.SregWrite.Length)
           scmd = Plc.Settings.AddressInfo.SregWrite[aOffset].SregName;
       }
@@ -93,7 +93,7 @@ namespace Symerix.PlcDrivers
       if (Dummy.Length > 1 && !String.IsNullOrEmpty(Dummy[1]))
       {
         Address = Convert.ToInt32(Dummy[1]);
-        if (IDIR.IndexOf(Dummy[0], StringComparison.CurrentCultureIgnoreCase) >= 0) Address += 100000;
+        if (IDIR.IndexOf(Dummy[0], StringComparison.CurrentCultureIgnoreCase) >= 0) Address += PlcStruc2.IRRegisterStart;
         if (Dummy.Length > 2 && !String.IsNullOrEmpty(Dummy[2]))
         {
           aFlag = Convert.ToInt32(Dummy[2]);

@@ -108,14 +108,14 @@ namespace Symerix.PlcDrivers
                     {
                         // For a non-DB prefix the second part is the input word and the third the
                         // bit flag, so "FW.48.3" gives 100048 with flag 3.
-                        addr = iDB + 100000;
+                        addr = iDB + PlcStruc2.IRRegisterStart;
 
                         aFlag = iElement;
                     }
 				}
 				else if (IDDM.IndexOf(splits[0], StringComparison.InvariantCultureIgnoreCase) < 0)
 				{
-					addr = iDB + 100000;
+					addr = iDB + PlcStruc2.IRRegisterStart;
 				}
 			}
 

@@ -773,24 +773,24 @@ namespace Symerix.PlcDrivers
       //
       // calculate address
       //
-      if (aRawAddress < 100000)
+      if (aRawAddress < PlcStruc2.IRRegisterStart)
       {
         rValue = aRawAddress;
       }
 
-      if ((aRawAddress >= 100000) && (aRawAddress < 200000))
+      if ((aRawAddress >= PlcStruc2.IRRegisterStart) && (aRawAddress < PlcStruc2.FloatRegisterStart))
       {
-        rValue = aRawAddress - 100000;
+        rValue = aRawAddress - PlcStruc2.IRRegisterStart;
       }
 
-      if ((aRawAddress >= 200000) && (aRawAddress < 300000))
+      if ((aRawAddress >= PlcStruc2.FloatRegisterStart) && (aRawAddress < PlcStruc2.StringRegisterStart))
       {
-        rValue = aRawAddress - 200000;
+        rValue = aRawAddress - PlcStruc2.FloatRegisterStart;
       }
 
-      if ((aRawAddress >= 300000) && (aRawAddress < 900000))
+      if ((aRawAddress >= PlcStruc2.StringRegisterStart) && (aRawAddress < PlcStruc2.SpecialRegisterReadStart))
       {
-        rValue = aRawAddress - 300000;
+        rValue = aRawAddress - PlcStruc2.StringRegisterStart;
       }
 
       return rValue;
@@ -804,39 +804,39 @@ namespace Symerix.PlcDrivers
       //
       // calculate address
       //
-      if (aRawAddress < 100000)
+      if (aRawAddress < PlcStruc2.IRRegisterStart)
       {
         aCalculatedAddress = aRawAddress;
         findCmd = aReadCmd ? PlcCmds.READ_PLC_MEM : PlcCmds.WRITE_PLC_MEM;
       }
 
-      if ((aRawAddress >= 100000) && (aRawAddress < 200000))
+      if ((aRawAddress >= PlcStruc2.IRRegisterStart) && (aRawAddress < PlcStruc2.FloatRegisterStart))
       {
-        aCalculatedAddress = aRawAddress - 100000;
+        aCalculatedAddress = aRawAddress - PlcStruc2.IRRegisterStart;
         findCmd = aReadCmd ? PlcCmds.READ_PLC_IR : PlcCmds.WRITE_PLC_IR;
       }
 
-      if ((aRawAddress >= 200000) && (aRawAddress < 300000))
+      if ((aRawAddress >= PlcStruc2.FloatRegisterStart) && (aRawAddress < PlcStruc2.StringRegisterStart))
       {
-        aCalculatedAddress = aRawAddress - 200000;
+        aCalculatedAddress = aRawAddress - PlcStruc2.FloatRegisterStart;
         findCmd = aReadCmd ? PlcCmds.READ_PLC_FLOAT : PlcCmds.WRITE_PLC_FLOAT;
       }
 
-      if ((aRawAddress >= 300000) && (aRawAddress < 900000))
+      if ((aRawAddress >= PlcStruc2.StringRegisterStart) && (aRawAddress < PlcStruc2.SpecialRegisterReadStart))
       {
-        aCalculatedAddress = aRawAddress - 300000;
+        aCalculatedAddress = aRawAddress - PlcStruc2.StringRegisterStart;
         findCmd = aReadCmd ? PlcCmds.READ_PLC_STRING : PlcCmds.WRITE_PLC_STRING;
       }
       
-      if (aRawAddress >= 900000)
+      if (aRawAddress >= PlcStruc2.SpecialRegisterReadStart)
       {
         // Addresses from 900000 to 949999 index SregRead, and 950000 and above index SregWrite.
         // For example, 950003 selects SregWrite[3]. In this range aReadCmd is ignored, and
         // aCalculatedAddress stays 0.
-        int cmdIndex = (aRawAddress < 950000)?
-          aRawAddress - 900000 : aRawAddress - 950000;
+        int cmdIndex = (aRawAddress < PlcStruc2.SpecialRegisterWriteStart)?
+          aRawAddress - PlcStruc2.SpecialRegisterReadStart : aRawAddress - PlcStruc2.SpecialRegisterWriteStart;
 
-        if (aRawAddress >= 950000)
+        if (aRawAddress >= PlcStruc2.SpecialRegisterWriteStart)
         {
           // A null table leaves the command as NONE, so the caller gives up with false. An index
           // past the end throws instead.
