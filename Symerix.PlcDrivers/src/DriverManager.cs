@@ -710,7 +710,7 @@ namespace Symerix.PlcDrivers
       // The result of the init call is not used. Success is judged by IsOnline afterwards.
       if (!IsOnline && m_Plc.IsPortOpen)
       {
-        bool aRetVal = m_Plc.InitPlcCommunication();
+        m_Plc.InitPlcCommunication();
       }
 
       return IsOnline;
@@ -906,7 +906,7 @@ namespace Symerix.PlcDrivers
 
             // The transfer size comes from the driver's options. Each chunk is half of it in
             // registers, so MaxByteIOTrans must be at least 2 or the divisions below fail.
-            int MAX_BYTE_TRANS = (int)m_Plc.Settings.Options.MaxByteIOTrans;
+            int MAX_BYTE_TRANS = m_Plc.Settings.Options.MaxByteIOTrans;
             int MAX_REG_TRANS_MINUS = MAX_BYTE_TRANS / 2;
             int antalGr = ((byteLen / 2) / MAX_REG_TRANS_MINUS);
             int antalMd = (byteLen / 2 % MAX_REG_TRANS_MINUS);
@@ -952,8 +952,7 @@ namespace Symerix.PlcDrivers
           }
           else
           {
-            Exception exc = new Exception("String read to long...");
-            throw exc;
+            throw new Exception("String read to long...");
           }
         }
       }
@@ -1071,7 +1070,7 @@ namespace Symerix.PlcDrivers
     private bool WritePlcString(PlcStruc2 aData2, PlcCmds aCmd, int address1)
     {
       bool canProceed = false;
-      int MAX_BYTE_TRANS = (int)m_Plc.Settings.Options.MaxByteIOTrans;
+      int MAX_BYTE_TRANS = m_Plc.Settings.Options.MaxByteIOTrans;
       int MAX_REG_TRANS_MINUS = MAX_BYTE_TRANS / 2;
 
       int antalGr, antalMd, addOn;
