@@ -633,8 +633,7 @@ namespace Symerix.PlcDrivers
     {
       // Only the register count of the passed structure is kept; the command and the second
       // argument are fixed.
-      PlcStruc data= new PlcStruc(PlcCmds.READ_PLC_MEM,1,aInitData.antalRegisters);
-      aInitData = data;
+      aInitData = new PlcStruc(PlcCmds.READ_PLC_MEM,1,aInitData.antalRegisters);
     }
 
     /// <summary>

@@ -39,8 +39,7 @@ namespace Symerix.PlcDrivers
     /// </summary>
     protected override void CreateInitPlcData(ref PlcStruc aInitData)
     {
-      PlcStruc tmpPlcStruc = new PlcStruc(PlcCmds.READ_PLC_MEM, 1, aInitData.antalRegisters);
-      aInitData = tmpPlcStruc;
+      aInitData = new PlcStruc(PlcCmds.READ_PLC_MEM, 1, aInitData.antalRegisters);
     }
 
 
@@ -52,7 +51,7 @@ namespace Symerix.PlcDrivers
     public override bool InitPlcCommunication()
     {
 
-      Logger.Add(DriverManager.DriverNames[1]);
+      Logger.Add(DriverManager.DriverNames[(int)DriverManager.eDriverNames.Omron]);
 
       bool RetVal = base.InitPlcCommunication();
 
@@ -342,8 +341,8 @@ namespace Symerix.PlcDrivers
                 else
                 {
                   if (msbLsbFlag)
-                    data.b[ui + 1] = (byte)ErrCode;
-                  else data.b[ui - 1] = (byte)ErrCode;
+                    data.b[ui + 1] = ErrCode;
+                  else data.b[ui - 1] = ErrCode;
                   msbLsbFlag = !msbLsbFlag;
                 }
               }
