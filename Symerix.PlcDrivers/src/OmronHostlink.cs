@@ -99,16 +99,16 @@ namespace Symerix.PlcDrivers
       string TmpStr;
       int AddressRegisters;
       int MaxBytes;
-      int AntalBytes;
+      int AntalWords;
 
 
       AddressRegisters = data.address;
-      // The byte count is capped by MaxByteIOTrans. AntalBytes is half of it, so it is really the
-      // word count sent in the frame and used for length checks.
+      // The byte count is capped by MaxByteIOTrans. AntalWords is half of it, the word count sent
+      // in the frame and used for length checks.
       MaxBytes = GetAntalByteRegistre(data.antalRegisters);
       if (MaxBytes > Settings.Options.MaxByteIOTrans)
         MaxBytes = Settings.Options.MaxByteIOTrans;
-      AntalBytes = MaxBytes / 2;
+      AntalWords = MaxBytes / 2;
 
       ClearTXbuf();
       // The frame layout is '@', a two-digit unit number, a two-letter header code, parameters,
@@ -181,12 +181,12 @@ namespace Symerix.PlcDrivers
         case PlcCmds.READ_PLC_IR:
         case PlcCmds.READ_PLC_FLOAT:
         case PlcCmds.READ_PLC_STRING:
-          TmpStr = System.Convert.ToString(AntalBytes);     // In words!!
+          TmpStr = System.Convert.ToString(AntalWords);     // In words!!
           TmpStr = TmpStr.PadLeft(4, '0');
           MessBuild.Append(TmpStr);
           // A read reply has 11 fixed characters: '@', unit (2), code (2), end code (2), checksum
           // (2), '*' and CR. Each word adds 4 hex characters, so 5 words expect 31 characters.
-          bytesExpected = 11 + AntalBytes * 4;
+          bytesExpected = 11 + AntalWords * 4;
           break;
 
         case PlcCmds.WRITE_PLC_MEM:
@@ -276,7 +276,7 @@ namespace Symerix.PlcDrivers
       int MaxBytes = GetAntalByteRegistre(data.antalRegisters);
       if (MaxBytes > Settings.Options.MaxByteIOTrans)
         MaxBytes = Settings.Options.MaxByteIOTrans;
-      int AntalBytes = MaxBytes / 2;
+      int AntalWords = MaxBytes / 2;
       try
       {
         // The received checksum sits 4 characters from the end, before '*' and CR. The checksum is
@@ -326,7 +326,7 @@ namespace Symerix.PlcDrivers
             // requested.
             AntalWordIPlcStruct = ((RXlen - 11) / 4);     // Der returneres antal words.
 
-            if (AntalWordIPlcStruct == AntalBytes)
+            if (AntalWordIPlcStruct == AntalWords)
             {
               bool msbLsbFlag = true;
               // Hex pairs arrive high byte first. Numeric data is stored low byte first by
@@ -380,7 +380,7 @@ namespace Symerix.PlcDrivers
               Logger.Add(ResponceStr);
               return false;
             }
-            if ((AntalWordIPlcStruct >= 6) && (AntalBytes >= 2))
+            if ((AntalWordIPlcStruct >= 6) && (AntalWords >= 2))
             {
               ResponceStr = ascii.GetString(RXbuf, 7, 2);
               data.b[0] = byte.Parse(ResponceStr, System.Globalization.NumberStyles.AllowHexSpecifier);
