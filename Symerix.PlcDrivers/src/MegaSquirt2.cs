@@ -143,8 +143,7 @@ namespace Symerix.PlcDrivers
           }
           else
           {
-            string s = "GetVersion returned 0 bytes! ";
-            Logger.Add(s);
+            Logger.Add("GetVersion returned 0 bytes! ");
           }
         }
         catch (PlcDriverException)
@@ -168,7 +167,7 @@ namespace Symerix.PlcDrivers
       bool RetVal = false;
       TXbuf[0] = Convert.ToByte('b');
       TXbuf[1] = Convert.ToByte(data.plcNr);
-      TXbuf[2] = Convert.ToByte(data.b[0]);
+      TXbuf[2] = data.b[0];
       TXlen = 3;
 
       try
@@ -228,7 +227,7 @@ namespace Symerix.PlcDrivers
       GetOffset(data);
 
       TXbuf[1] = Convert.ToByte(data.plcNr);
-      TXbuf[2] = Convert.ToByte(newTableIdx);
+      TXbuf[2] = newTableIdx;
       TXlen = 3;
 
       // TXbuf is already filled when this throws. The exception is not a PlcDriverException, so
