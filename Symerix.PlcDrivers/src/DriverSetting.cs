@@ -479,7 +479,7 @@ namespace Symerix.PlcDrivers
       AddressInfo.SregRead[0] = new SReg("GetVersion", PlcCmds.SC_GETVERSION);
       AddressInfo.SregWrite[0] = new SReg("BurnConstants", PlcCmds.SC_BURN_CONSTANTS);
       m_SelectTableDelay = 70;
-      m_RuntimeTableIdx = 7;
+      m_RuntimeTableIdx = MegaSquirt2.RUNTIME_TABLE_IDX;
     }
 
     [XmlElement(ElementName = "SelectTableDelay")]
