@@ -290,17 +290,17 @@ namespace Symerix.PlcDrivers
 		///		 An "S7_exchange_block" is always required to exchange data with a partner. "S7_exchange_block" contains the 80 header bytes required by SCP.					
 		///			</summary>
 		[StructLayout(LayoutKind.Explicit)]
-		public struct S7OexchangeBlock
+		public unsafe struct S7OexchangeBlock
 		{
 
 			/// <summary>
 			/// Offsets follow the 80-byte SCP header, with the payload at offset 80 and 520 bytes
 			/// long, so the block is 600 bytes in total. Several ushort fields sit at odd offsets
-			/// (5, 19, 21). Changing any offset or placeholder Size changes the bytes sent and
+			/// (5, 19, 21). Changing any offset or placeholder size changes the bytes sent and
 			/// received.
 			/// </summary>
 			[FieldOffset(0)]
-			public _unknown0 unknown;
+			public fixed byte unknown[4];
 			[FieldOffset(4)]
 			public byte headerlength;
 			[FieldOffset(5)]
@@ -310,7 +310,7 @@ namespace Symerix.PlcDrivers
 			[FieldOffset(8)]
 			public byte field5;
 			[FieldOffset(9)]
-			public _unknown3 unknown3;
+			public fixed byte unknown3[3];
 			[FieldOffset(12)]
 			public byte field6;
 			[FieldOffset(13)]
@@ -326,7 +326,7 @@ namespace Symerix.PlcDrivers
 			[FieldOffset(21)]
 			public ushort payloadStart;
 			[FieldOffset(23)]
-			public _unknown2 unknown2;
+			public fixed byte unknown2[12];
 			[FieldOffset(35)]
 			public byte field10;
 			[FieldOffset(36)]
@@ -334,7 +334,7 @@ namespace Symerix.PlcDrivers
 			[FieldOffset(38)]
 			public short functionCode;
 			[FieldOffset(40)]
-			public _unknown4 unknown4;
+			public fixed byte unknown4[2];
 			[FieldOffset(42)]
 			public byte field13;
 			[FieldOffset(43)]
@@ -342,54 +342,9 @@ namespace Symerix.PlcDrivers
 			[FieldOffset(44)]
 			public byte field12;
 			[FieldOffset(45)]
-			public _unknown6 unknown6;// array[1..35] of byte;
+			public fixed byte unknown6[35];// array[1..35] of byte;
 			[FieldOffset(80)]
-			public _payload payload;// array[1..520] of byte
-			/// <summary>
-			/// Each Size reserves that many bytes in the layout. Only the first byte has a name,
-			/// and the rest are reachable only through the raw byte array.
-			/// </summary>
-			[StructLayout(LayoutKind.Sequential, Size = 4)]
-			[System.Runtime.CompilerServices.UnsafeValueType]
-			public struct _unknown0
-			{
-				public byte FixedElementField;
-			}
-
-			[StructLayout(LayoutKind.Sequential, Size = 12)]
-			[System.Runtime.CompilerServices.UnsafeValueType]
-			public struct _unknown2
-			{
-				public byte FixedElementField;
-			}
-
-			[StructLayout(LayoutKind.Sequential, Size = 3)]
-			[System.Runtime.CompilerServices.UnsafeValueType]
-			public struct _unknown3
-			{
-				public byte FixedElementField;
-			}
-
-			[StructLayout(LayoutKind.Sequential, Size = 2)]
-			[System.Runtime.CompilerServices.UnsafeValueType]
-			public struct _unknown4
-			{
-				public byte FixedElementField;
-			}
-
-			[StructLayout(LayoutKind.Sequential, Size = 35)]
-			[System.Runtime.CompilerServices.UnsafeValueType]
-			public struct _unknown6
-			{
-				public byte FixedElementField;
-			}
-
-			[StructLayout(LayoutKind.Sequential, Size = 520)]
-			[System.Runtime.CompilerServices.UnsafeValueType]
-			public struct _payload
-			{
-				public byte FixedElementField;
-			}
+			public fixed byte payload[520];// array[1..520] of byte
 		}
 		#endregion
 
