@@ -17,11 +17,8 @@ namespace Symerix.PlcDrivers
         /// </summary>
         public static void AdresseToFile (int aAddr1, out int aDB, out int element)
 		{
-			int db   = aAddr1 / 256;
-			int elem = aAddr1 % 256;
-
-			aDB = db;
-			element = elem; 
+			aDB = aAddr1 / 256;
+			element = aAddr1 % 256;
 		}
 
 		/// <summary>

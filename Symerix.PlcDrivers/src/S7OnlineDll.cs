@@ -100,8 +100,7 @@ namespace Symerix.PlcDrivers
 		internal unsafe int SCP_receive(ref S7OexchangeBlock aS7struct)
 		{
 			int dataLen;
-			int ret = S7Online.SCP_Receive(out dataLen, (ushort)sizeof(S7OexchangeBlock), ref aS7struct);
-			return ret;
+			return S7Online.SCP_Receive(out dataLen, (ushort)sizeof(S7OexchangeBlock), ref aS7struct);
 		}
 		#endregion
 
@@ -276,8 +275,7 @@ namespace Symerix.PlcDrivers
 
 			internal int SCP_Receive(out int aDataLen, ushort aS7ExchangeSize, ref S7OexchangeBlock aBuf)
 			{
-				int ret = SCP_receive(m_Handle, 0xFFFF, out aDataLen, aS7ExchangeSize, ref aBuf);
-				return ret;
+				return SCP_receive(m_Handle, 0xFFFF, out aDataLen, aS7ExchangeSize, ref aBuf);
 			}
 
 
