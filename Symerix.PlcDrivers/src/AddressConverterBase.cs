@@ -89,14 +89,14 @@ namespace Symerix.PlcDrivers
       aFlag = -1; // PLC-flags start with 1
       int Address = 0;
 
-      string[] Dummy = aUIAddress.Split(new char[] {'.'});
-      if (Dummy.Length > 1 && !String.IsNullOrEmpty(Dummy[1]))
+      string[] splits = aUIAddress.Split(new char[] {'.'});
+      if (splits.Length > 1 && !String.IsNullOrEmpty(splits[1]))
       {
-        Address = Convert.ToInt32(Dummy[1]);
-        if (IDIR.IndexOf(Dummy[0], StringComparison.CurrentCultureIgnoreCase) >= 0) Address += PlcStruc2.IRRegisterStart;
-        if (Dummy.Length > 2 && !String.IsNullOrEmpty(Dummy[2]))
+        Address = Convert.ToInt32(splits[1]);
+        if (IDIR.IndexOf(splits[0], StringComparison.CurrentCultureIgnoreCase) >= 0) Address += PlcStruc2.IRRegisterStart;
+        if (splits.Length > 2 && !String.IsNullOrEmpty(splits[2]))
         {
-          aFlag = Convert.ToInt32(Dummy[2]);
+          aFlag = Convert.ToInt32(splits[2]);
         }
       }
 
