@@ -35,7 +35,7 @@ namespace Symerix.PlcDrivers
 
             for (i = 0; i < size; i++)
             {
-                cksum += (UInt16)b[i];
+                cksum += b[i];
             }
 
             cksum = (UInt16)(cksum & 0xff);
