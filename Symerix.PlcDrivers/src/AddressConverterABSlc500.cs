@@ -17,11 +17,8 @@ namespace Symerix.PlcDrivers
         /// </summary>
         public static void AdresseToFile (int aAddr1, out int aDB, out int element)
 		{
-			int db   = aAddr1 / 256;
-			int elem = aAddr1 % 256;
-
-			aDB = db;
-			element = elem; 
+			aDB = aAddr1 / 256;
+			element = aAddr1 % 256;
 		}
 
 		/// <summary>
@@ -93,7 +90,7 @@ namespace Symerix.PlcDrivers
 
 				// Files below 7 get 100000 added, e.g. "N.5.20" gives 5*256+20+100000 = 101300.
 				addr = dbnum * 256 + element;
-                if (dbnum < 7) addr += 100000;
+                if (dbnum < 7) addr += PlcStruc2.IRRegisterStart;
 			}
 
 			return addr;

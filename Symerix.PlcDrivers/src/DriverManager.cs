@@ -710,7 +710,7 @@ namespace Symerix.PlcDrivers
       // The result of the init call is not used. Success is judged by IsOnline afterwards.
       if (!IsOnline && m_Plc.IsPortOpen)
       {
-        bool aRetVal = m_Plc.InitPlcCommunication();
+        m_Plc.InitPlcCommunication();
       }
 
       return IsOnline;
@@ -773,24 +773,24 @@ namespace Symerix.PlcDrivers
       //
       // calculate address
       //
-      if (aRawAddress < 100000)
+      if (aRawAddress < PlcStruc2.IRRegisterStart)
       {
         rValue = aRawAddress;
       }
 
-      if ((aRawAddress >= 100000) && (aRawAddress < 200000))
+      if ((aRawAddress >= PlcStruc2.IRRegisterStart) && (aRawAddress < PlcStruc2.FloatRegisterStart))
       {
-        rValue = aRawAddress - 100000;
+        rValue = aRawAddress - PlcStruc2.IRRegisterStart;
       }
 
-      if ((aRawAddress >= 200000) && (aRawAddress < 300000))
+      if ((aRawAddress >= PlcStruc2.FloatRegisterStart) && (aRawAddress < PlcStruc2.StringRegisterStart))
       {
-        rValue = aRawAddress - 200000;
+        rValue = aRawAddress - PlcStruc2.FloatRegisterStart;
       }
 
-      if ((aRawAddress >= 300000) && (aRawAddress < 900000))
+      if ((aRawAddress >= PlcStruc2.StringRegisterStart) && (aRawAddress < PlcStruc2.SpecialRegisterReadStart))
       {
-        rValue = aRawAddress - 300000;
+        rValue = aRawAddress - PlcStruc2.StringRegisterStart;
       }
 
       return rValue;
@@ -804,39 +804,39 @@ namespace Symerix.PlcDrivers
       //
       // calculate address
       //
-      if (aRawAddress < 100000)
+      if (aRawAddress < PlcStruc2.IRRegisterStart)
       {
         aCalculatedAddress = aRawAddress;
         findCmd = aReadCmd ? PlcCmds.READ_PLC_MEM : PlcCmds.WRITE_PLC_MEM;
       }
 
-      if ((aRawAddress >= 100000) && (aRawAddress < 200000))
+      if ((aRawAddress >= PlcStruc2.IRRegisterStart) && (aRawAddress < PlcStruc2.FloatRegisterStart))
       {
-        aCalculatedAddress = aRawAddress - 100000;
+        aCalculatedAddress = aRawAddress - PlcStruc2.IRRegisterStart;
         findCmd = aReadCmd ? PlcCmds.READ_PLC_IR : PlcCmds.WRITE_PLC_IR;
       }
 
-      if ((aRawAddress >= 200000) && (aRawAddress < 300000))
+      if ((aRawAddress >= PlcStruc2.FloatRegisterStart) && (aRawAddress < PlcStruc2.StringRegisterStart))
       {
-        aCalculatedAddress = aRawAddress - 200000;
+        aCalculatedAddress = aRawAddress - PlcStruc2.FloatRegisterStart;
         findCmd = aReadCmd ? PlcCmds.READ_PLC_FLOAT : PlcCmds.WRITE_PLC_FLOAT;
       }
 
-      if ((aRawAddress >= 300000) && (aRawAddress < 900000))
+      if ((aRawAddress >= PlcStruc2.StringRegisterStart) && (aRawAddress < PlcStruc2.SpecialRegisterReadStart))
       {
-        aCalculatedAddress = aRawAddress - 300000;
+        aCalculatedAddress = aRawAddress - PlcStruc2.StringRegisterStart;
         findCmd = aReadCmd ? PlcCmds.READ_PLC_STRING : PlcCmds.WRITE_PLC_STRING;
       }
       
-      if (aRawAddress >= 900000)
+      if (aRawAddress >= PlcStruc2.SpecialRegisterReadStart)
       {
         // Addresses from 900000 to 949999 index SregRead, and 950000 and above index SregWrite.
         // For example, 950003 selects SregWrite[3]. In this range aReadCmd is ignored, and
         // aCalculatedAddress stays 0.
-        int cmdIndex = (aRawAddress < 950000)?
-          aRawAddress - 900000 : aRawAddress - 950000;
+        int cmdIndex = (aRawAddress < PlcStruc2.SpecialRegisterWriteStart)?
+          aRawAddress - PlcStruc2.SpecialRegisterReadStart : aRawAddress - PlcStruc2.SpecialRegisterWriteStart;
 
-        if (aRawAddress >= 950000)
+        if (aRawAddress >= PlcStruc2.SpecialRegisterWriteStart)
         {
           // A null table leaves the command as NONE, so the caller gives up with false. An index
           // past the end throws instead.
@@ -906,7 +906,7 @@ namespace Symerix.PlcDrivers
 
             // The transfer size comes from the driver's options. Each chunk is half of it in
             // registers, so MaxByteIOTrans must be at least 2 or the divisions below fail.
-            int MAX_BYTE_TRANS = (int)m_Plc.Settings.Options.MaxByteIOTrans;
+            int MAX_BYTE_TRANS = m_Plc.Settings.Options.MaxByteIOTrans;
             int MAX_REG_TRANS_MINUS = MAX_BYTE_TRANS / 2;
             int antalGr = ((byteLen / 2) / MAX_REG_TRANS_MINUS);
             int antalMd = (byteLen / 2 % MAX_REG_TRANS_MINUS);
@@ -952,8 +952,7 @@ namespace Symerix.PlcDrivers
           }
           else
           {
-            Exception exc = new Exception("String read to long...");
-            throw exc;
+            throw new Exception("String read to long...");
           }
         }
       }
@@ -1071,7 +1070,7 @@ namespace Symerix.PlcDrivers
     private bool WritePlcString(PlcStruc2 aData2, PlcCmds aCmd, int address1)
     {
       bool canProceed = false;
-      int MAX_BYTE_TRANS = (int)m_Plc.Settings.Options.MaxByteIOTrans;
+      int MAX_BYTE_TRANS = m_Plc.Settings.Options.MaxByteIOTrans;
       int MAX_REG_TRANS_MINUS = MAX_BYTE_TRANS / 2;
 
       int antalGr, antalMd, addOn;
